@@ -9,8 +9,6 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VSPackageHelper;
-using Microsoft.VSPackageLib;
-using Microsoft.VSPackageLib.OutOfBrowser;
 
 namespace Microsoft.VisualStudio.Silverlight
 {
@@ -570,7 +568,7 @@ namespace Microsoft.VisualStudio.Silverlight
                             {
                                 // A failed browser launch becomes a COMException. The outer catch
                                 // converts it back into the returned HRESULT.
-                                throw new COMException(SR.GetString(SR.ProjectBrowserNotLaunched), hr);
+                                throw new COMException(SR.GetString(SR.Project_BrowserNotLaunched), hr);
                             }
                         }
                     }
@@ -676,7 +674,7 @@ namespace Microsoft.VisualStudio.Silverlight
             // 1) Sanity check on project : 
             if (_project.EnableOutOfBrowser == false)
             {
-                msg = SR.GetString(SR.ProjectAppNotConfiguredForOOB, _project.ProjectName);
+                msg = SR.GetString(SR.Project_AppNotConfiguredForOOB, _project.ProjectName);
 
                 throw new Exception(msg);
             }
@@ -687,7 +685,7 @@ namespace Microsoft.VisualStudio.Silverlight
             // names the missing path.
             if (System.IO.File.Exists(strSLLauncherExeFullPath) == false)
             {
-                msg = SR.GetString(SR.ProjectOfflineLauncherNotFound, strSLLauncherExeFullPath);
+                msg = SR.GetString(SR.Project_OfflineLauncherNotFound, strSLLauncherExeFullPath);
                 throw new Exception(msg);
             }
             // 3) Find the XAP url and the launcher command line
@@ -707,7 +705,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 else
                 {
                     // Throw exception here
-                    string szMessage = SR.GetString(SR.ProjectCannotGetUrlForXap, this._project.OutOfBrowserProjectToDebug);
+                    string szMessage = SR.GetString(SR.Project_CannotGetUrlForXap, this._project.OutOfBrowserProjectToDebug);
 
                     Exception exc = new Exception(szMessage);
                     throw exc;
@@ -723,7 +721,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 // from the consuming project, and a miss throws with the XAP file name.
                 if (!_project.OutOfBrowserLaunchMgr.GetOfflineXapInfo(_project.OutOfBrowserProjectToDebug, out proxyUrl, out strAppidForProxy, out appidHome))
                 {
-                    msg = SR.GetString(SR.ProjectOfflineApplicationNotFound, _project.XapFilename);
+                    msg = SR.GetString(SR.Project_OfflineApplicationNotFound, _project.XapFilename);
 
                     throw new Exception(msg);
                 }
@@ -767,7 +765,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 // If the project is marked to start from a specific page, and we couldn't figure out what that page might be, throw.
                 if (_project.DebugStartAction == StartAction.SpecificPage)
                 {
-                    throw new COMException(SR.GetString(SR.ProjectMissingStartPage), unchecked((int)0x80004005));
+                    throw new COMException(SR.GetString(SR.Project_MissingStartPage), unchecked((int)0x80004005));
                 }
             }
 
@@ -792,7 +790,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 if ((bstrWebBrowserExe == null) || (bstrWebBrowserExe.Length == 0))
                 {
                     string strProductName = await SLPackage.Package.GetProductNameAsync();
-                    throw new COMException(SR.GetString(SR.ProjectCantFindIexplore, _project.ProjectName, strProductName), unchecked((int)0x80004005));
+                    throw new COMException(SR.GetString(SR.Project_CantFindIexplore, _project.ProjectName, strProductName), unchecked((int)0x80004005));
                 }
                 svcWeb = await _project.GetServiceAsync<IWebBrowserService>();
             });

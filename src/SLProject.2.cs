@@ -25,7 +25,6 @@ namespace Microsoft.VisualStudio.Silverlight
     using Microsoft.VisualStudio.Web.Silverlight.ComponentModel;
     using EnvDTE;
     using EnvDTE80;
-    using SLUtil = SilverlightProjectSystem.Common.SLUtil;
     using Microsoft.VisualStudio.Threading;
     using System.Security.Cryptography;
     using System.Text;

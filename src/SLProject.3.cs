@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 
-using hresult = Microsoft.VisualStudio.NativeMethods;
+using hresult = Microsoft.VisualStudio.Silverlight.NativeMethods;
 using EnvDTE;
 using EnvDTE80;
 using VSLangProj;

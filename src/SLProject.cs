@@ -8,7 +8,7 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Flavor;
 using Microsoft.VisualStudio.Shell.Interop;
-using NativeMethods = Microsoft.VisualStudio.Editors.NativeMethods;
+using NativeMethods = Microsoft.VisualStudio.Silverlight.NativeMethods;
 
 #pragma warning disable 618
 #pragma warning disable 414
