@@ -2,6 +2,7 @@ using System;
 
 namespace Microsoft.VisualStudio.Silverlight
 {
+	using StartPageLaunchProperties = SilverlightProject_DispID;
 	/// <summary>
 	/// Property page for how the project starts under the debugger: a generated page, a chosen
 	/// start page, or running outside the browser from a chosen host project.

@@ -38,7 +38,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     {
                         // VSITEMID_NIL with PISF_ReturnAppRelativeUrls makes the result an
                         // application-relative URL rather than a file path.
-                        hr = VCItemSelector.SelectItem(hierarchy, NativeMethods.VSITEMID_NIL, filter, title, ProjectItemSelectorFlags.PISF_ReturnAppRelativeUrls, null, strRelUrlToSelect, null, out appRelUrlOfSelectedItem, out canceled);
+                        hr = VCItemSelector.SelectItem(hierarchy, NativeMethods.VSITEMID_NIL, filter, title, (uint)ProjectItemSelectorFlags.PISF_ReturnAppRelativeUrls, null, strRelUrlToSelect, null, out appRelUrlOfSelectedItem, out canceled);
                     }
                 }
             }

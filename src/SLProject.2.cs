@@ -142,7 +142,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     try
                     {
                         string innerGuid;
-                        (this as IVsAggregatableProjectCorrected).GetAggregateProjectTypeGuids(out innerGuid);
+                        (this as IVsAggregatableProject).GetAggregateProjectTypeGuids(out innerGuid);
                         // The aggregate GUID list is semicolon separated, and the last entry names
                         // the innermost base project factory. For example, "{a};{b};{c}" gives
                         // "{c}", which is then normalised to braced "B" format.
@@ -187,6 +187,21 @@ namespace Microsoft.VisualStudio.Silverlight
             }
 
             return _rootIcon;
+        }
+
+        /// <summary>
+        /// Gets the icon manager, created once over the base project's image list and the root icon.
+        /// </summary>
+        internal async Task<IconManager> GetImageManagerAsync()
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            if (_imageManager == null)
+            {
+                object baseImageList;
+                base.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_IconImgList, out baseImageList);
+                _imageManager = new IconManager(this, baseImageList, await GetRootIconAsync());
+            }
+            return _imageManager;
         }
 
         /// <summary>
@@ -582,7 +597,7 @@ namespace Microsoft.VisualStudio.Silverlight
         protected bool DoVSVersionCheck()
         {
             string innerGuid;
-            (this as IVsAggregatableProjectCorrected).GetAggregateProjectTypeGuids(out innerGuid);
+            (this as IVsAggregatableProject).GetAggregateProjectTypeGuids(out innerGuid);
             // A null GUID list counts as "do the check". The search ignores case, because GUID
             // strings may come in either letter case.
             return (innerGuid == null ||
@@ -945,6 +960,36 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
         }
+
+        #region IVbCompilerHost Implementation
+
+        /// <summary>
+        /// Text from the compiler goes to the general output pane.
+        /// </summary>
+        public int OutputString(string strTxt)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            IVsOutputWindowPane pane = ThreadHelper.JoinableTaskFactory.Run(async () => await this.GetServiceAsync<IVsOutputWindowPane, SVsGeneralOutputWindowPane>());
+            return pane == null ? VSConstants.S_OK : pane.OutputString(strTxt);
+        }
+
+        /// <summary>
+        /// The compiler takes its framework assemblies from the SL reference assemblies folder.
+        /// </summary>
+        public int GetSdkPath(out string sdkPath)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            sdkPath = SilverlightReferencedAssembliesPath;
+            return string.IsNullOrEmpty(sdkPath) ? VSConstants.E_FAIL : VSConstants.S_OK;
+        }
+
+        public int GetTargetLibraryType(out VBTargetLibraryType targetLibraryType)
+        {
+            targetLibraryType = VBTargetLibraryType.TLB_Starlite;
+            return VSConstants.S_OK;
+        }
+
+        #endregion
     }
 }
 #pragma warning restore 618, CS0618 // Serialization warnings.

@@ -128,7 +128,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 cmdSetAsStartPage.Visible = VSStd2k_Visible;
                 cmdSetAsStartPage.Enabled = VSStd2k_Visible;
 
-                cmdId = new CommandID(MenuGuids.guidSilverlightCmdId, (int)MenuGuids.OpenInBlendID);
+                cmdId = new CommandID(MenuGuids.guidSilverlightCmdId, (int)MenusIds.cmdidSLOpenInBlend);
                 MenuCommand cmdOpenInBlend = (Microsoft.VisualStudio.Shell.OleMenuCommand)mcs.FindCommand(cmdId);
                 // Both the design tool being present and the item being a file are required; the
                 // command stays hidden otherwise.
@@ -141,7 +141,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 bool addItemVisible, addItemEnabled;
                 // Add New Item state is taken from the inner project's command target rather than
                 // decided here, so this flavor mirrors the base project behavior.
-                DoQSOfInnerCommandTgt(VSConstants.GUID_VSStandardCommandSet97, (uint)VSConstants.VSStd97CmdID.AddNewItem, out addItemVisible, out addItemEnabled);
+                DoQSOfInnerCommandTgt(VSConstants.GUID_VSStandardCommandSet97, (uint)VSConstants.VSStd97CmdID.AddNewItem, out addItemEnabled, out addItemVisible);
                 cmdAddNewItem.Visible = addItemVisible;
                 cmdAddNewItem.Enabled = addItemEnabled;
             }
@@ -230,6 +230,15 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
         }
+
+        /// <summary>
+        /// Forgets the last selection, so the next selection event recomputes the command states.
+        /// </summary>
+        private void ClearQueryStatusCache()
+        {
+            _lastSelectHier = IntPtr.Zero;
+            _lastSelectItemid = uint.MaxValue;
+        }
         #endregion
 
         /// <summary>
@@ -273,6 +282,25 @@ namespace Microsoft.VisualStudio.Silverlight
                     mcs.AddCommand(menuItem);
                 }
             }
+        }
+
+        /// <summary>
+        /// A reference to an assembly file that is not built for the SL runtime is removed again,
+        /// and the user is told why. A file that is not there yet cannot be checked and stays.
+        /// </summary>
+        private void OnReferenceAdded(Reference pReference)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread("OnReferenceAdded");
+            string path = pReference.Path;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path) || SLUtil.IsSilverlightAssembly(path))
+            {
+                return;
+            }
+            pReference.Remove();
+            ThreadHelper.JoinableTaskFactory.Run(async delegate
+            {
+                await SLUtil.ShowMessageBoxAsync(SR.GetString(SR.Project_Reference_NotSilverlight, Path.GetFileName(path)));
+            });
         }
 
         /// <summary>
@@ -343,6 +371,28 @@ namespace Microsoft.VisualStudio.Silverlight
                 // The cookie is cleared even if no provider was found, so a later advise can run
                 // again.
                 _cfgProviderEvents = 0;
+            }
+        }
+
+        private async Task AdviseDebuggerEventsAsync()
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            // A zero cookie means not advised, as for the configuration events above.
+            if (_debuggerEventsCookie == 0)
+            {
+                IVsDebugger debugger = await this.GetServiceAsync<IVsDebugger>();
+                debugger?.AdviseDebuggerEvents(this, out _debuggerEventsCookie);
+            }
+        }
+
+        private async Task UnadviseDebuggerEventsAsync()
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            if (_debuggerEventsCookie != 0)
+            {
+                IVsDebugger debugger = await this.GetServiceAsync<IVsDebugger>();
+                debugger?.UnadviseDebuggerEvents(_debuggerEventsCookie);
+                _debuggerEventsCookie = 0;
             }
         }
 
@@ -538,7 +588,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 //
                 // Open in Expression Blend
                 //
-                cmdId = new CommandID(MenuGuids.guidSilverlightCmdId, (int)MenuGuids.OpenInBlendID);
+                cmdId = new CommandID(MenuGuids.guidSilverlightCmdId, (int)MenusIds.cmdidSLOpenInBlend);
                 menuItem = new OleMenuCommand(CmdOpenInBlend, cmdId);
                 menuItem.Supported = true;
                 menuItem.Visible = false;

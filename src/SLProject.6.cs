@@ -106,6 +106,29 @@ namespace Microsoft.VisualStudio.Silverlight
                 throw new COMException(SR.GetString("Project_BrowserNotLaunched"), hr);
             }
         }
+
+        /// <summary>
+        /// Called before the project is launched for debugging. The launch is valid unless the user
+        /// stops it at a prompt: the project's own pages run outside a web project, where the
+        /// services of a linked RIA Services project and of service references cannot be reached.
+        /// Each prompt is asked only while its setting of the user file is on.
+        /// </summary>
+        internal void OnBeforeDebugLaunch(out bool bDebugLaunchIsValid)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            bDebugLaunchIsValid = true;
+            if (_showRiaSvcsOnDebugPrompt && !string.IsNullOrEmpty(LinkedServerProject))
+            {
+                bDebugLaunchIsValid = ThreadHelper.JoinableTaskFactory.Run(async () =>
+                    await SLUtil.ShowMessageBoxAsync(SR.GetString(SR.Project_RiaSvcsWarnOnDebugMsg, ProjectName), MessageBoxButtons.YesNo)) == DialogResult.Yes;
+            }
+            if (bDebugLaunchIsValid && _showWebRefOnDebugPrompt &&
+                VsHierarchyItem.CreateFromProjRelativeUrl("ServiceReferences.ClientConfig", this) != null)
+            {
+                bDebugLaunchIsValid = ThreadHelper.JoinableTaskFactory.Run(async () =>
+                    await SLUtil.ShowMessageBoxAsync(SR.GetString(SR.Project_WebRefWarnOnDebugMsg, ProjectName), MessageBoxButtons.YesNo)) == DialogResult.Yes;
+            }
+        }
         #endregion
 
         #region Project events
@@ -286,6 +309,58 @@ namespace Microsoft.VisualStudio.Silverlight
             return null;
         }
 
+        /// <summary>
+        /// Gets the key output (for example the built assembly) of an output group of the active
+        /// configuration of a project, or null.
+        /// </summary>
+        internal async Task<string> GetKeyOutputForGroupAsync(IVsHierarchy hier, string groupName)
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            IVsProjectCfg2 cfg = await GetActiveConfigAsync(hier);
+            if (cfg != null && NativeMethods.Succeeded(cfg.OpenOutputGroup(groupName, out IVsOutputGroup group)) && group != null
+                && NativeMethods.Succeeded(group.get_KeyOutput(out string keyOutput)))
+            {
+                return keyOutput;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Tells the RIA Services extension that this project is now linked to the server project
+        /// that LinkedServerProject names.
+        /// </summary>
+        internal async Task RiaServicesLinkAddedAsync()
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            await NotifyRiaServicesLinkAsync(LinkedServerProject, true);
+        }
+
+        /// <summary>
+        /// Tells the RIA Services extension that the link to the given server project was removed.
+        /// </summary>
+        internal async Task RiaServicesLinkRemovedAsync(string oldServerProject)
+        {
+            await NotifyRiaServicesLinkAsync(oldServerProject, false);
+        }
+
+        /// <summary>
+        /// Nothing is told when the server project is not loaded or the extension is not installed.
+        /// </summary>
+        private async Task NotifyRiaServicesLinkAsync(string serverProjectFile, bool added)
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            VsHierarchyItem serverProject = await GetProjectHierarchyItemOfProjectFileAsync(serverProjectFile);
+            if (serverProject == null)
+                return;
+            IVsRiaServicesExtensions extensions = await SLUtil.CreateInstanceAsync<IVsRiaServicesExtensions>(Constants.RiaServicesExtensionObjectGuid);
+            if (extensions == null)
+                return;
+            if (added)
+                extensions.OnRiaServicesLinkAdded(this, serverProject.Hierarchy);
+            else
+                extensions.OnRiaServicesLinkRemoved(this, serverProject.Hierarchy);
+        }
+
         #endregion //helpers
 
         #region Utilities
@@ -434,6 +509,23 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
             return hr;
+        }
+
+        #endregion
+
+        #region IPersistFileFormat
+
+        int IPersistFileFormat.GetCurFile(out string ppszFilename, out uint pnFormatIndex)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            // Without an inner implementation there is no current file to report.
+            ppszFilename = null;
+            pnFormatIndex = 0;
+            if (_innerIPersistFileFormat != null)
+            {
+                return _innerIPersistFileFormat.GetCurFile(out ppszFilename, out pnFormatIndex);
+            }
+            return VSConstants.E_NOTIMPL;
         }
 
         #endregion
@@ -617,6 +709,42 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
             return hrResult;
+        }
+
+        /// <summary>
+        /// The base project's up-to-date check does not see what only the XAP holds: an application
+        /// that builds a XAP is up to date only when the XAP exists and is not older than the
+        /// built assembly, the manifest template, the settings files in use and the Content items.
+        /// </summary>
+        internal async Task<bool> IsUpToDateAsync()
+        {
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+            if (!IsSilverlightApplication || !XapOutputs || string.IsNullOrEmpty(XapFilename))
+                return true;
+
+            string xapPath = Path.Combine(OutputDirectory, XapFilename);
+            if (!File.Exists(xapPath))
+                return false;
+
+            var inputs = new List<string>();
+            if (!string.IsNullOrEmpty(OutputFilename))
+                inputs.Add(Path.Combine(OutputDirectory, OutputFilename));
+            if (GenerateManifest && !string.IsNullOrEmpty(ManifestFileTemplate))
+                inputs.Add(Path.Combine(ProjectDirectory, ManifestFileTemplate));
+            if (EnableOutOfBrowser)
+                inputs.Add(OutofBrowserSettingsFilepath);
+            if (RequireInBrowserElevation)
+                inputs.Add(InBrowserSettingsFilepath);
+            RootHierarchyItem.WalkDepthFirst(true, (VsHierarchyItem item, object callerObject, out object newCallerObject) =>
+            {
+                newCallerObject = null;
+                if (item.IsFile && (string)item.ProjectItem?.Properties.Item("ItemType")?.Value == "Content")
+                    inputs.Add(item.FullPath());
+                return VSConstants.S_OK;
+            }, null);
+
+            DateTime xapTime = File.GetLastWriteTimeUtc(xapPath);
+            return inputs.All(input => !File.Exists(input) || File.GetLastWriteTimeUtc(input) <= xapTime);
         }
 
         internal async Task<bool> ProjectContainsDirtyDocumentsAsync()

@@ -59,6 +59,9 @@ namespace Microsoft.VisualStudio.Silverlight
 
         internal SLPackage _package;
         internal SLProjectFactory _factory;
+        System.IServiceProvider _serviceProvider;
+        // Every open project of this flavor; the UI context is on while the list is not empty.
+        static System.Collections.ArrayList _ActiveProjects = new System.Collections.ArrayList();
 
         protected Microsoft.VisualStudio.Shell.Interop.IVsProjectFlavorCfgProvider _innerVsProjectFlavorCfgProvider;
         protected ProjectSolutionEvents _ProjectSolutionEvents;
@@ -116,9 +119,16 @@ namespace Microsoft.VisualStudio.Silverlight
 
         object _parentHierarchy;
         uint _dwMonSelCookie;
+        // The last single selection seen (IUnknown pointer and item id); uint.MaxValue means none.
+        IntPtr _lastSelectHier;
+        uint _lastSelectItemid = uint.MaxValue;
 
         // project persisted user properties
         bool _UserFileIsDirty;
+        // The debug prompts are shown until the user file turns them off.
+        bool _showWebRefOnDebugPrompt = true;
+        bool _showRiaSvcsOnDebugPrompt = true;
+        string _startPageUrl = string.Empty;
         internal string StartPageUrl
         {
             get { return _startPageUrl; }
@@ -132,6 +142,7 @@ namespace Microsoft.VisualStudio.Silverlight
             get { return _startAction; }
             set { if (value != _startAction) { _startAction = value; _UserFileIsDirty = true; } }
         }
+        string _externalProgram = string.Empty;
         internal string StartExternalProgram
         {
             get { return _externalProgram; }
@@ -161,6 +172,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
         }
+        string _externalUrl = string.Empty;
         internal string StartExternalUrl
         {
             get { return _externalUrl; }
@@ -184,11 +196,13 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
         }
+        string _cmdLineArguments = string.Empty;
         internal string StartCmdLineArguments
         {
             get { return _cmdLineArguments; }
             set { if (String.Compare(_cmdLineArguments, value, StringComparison.Ordinal) != 0) { _cmdLineArguments = value; _UserFileIsDirty = true; } }
         }
+        string _workingDirectory = string.Empty;
         internal string StartWorkingDirectory
         {
             get { return _workingDirectory; }
@@ -215,12 +229,14 @@ namespace Microsoft.VisualStudio.Silverlight
                 }
             }
         }
+        string _outOfBrowserProjectToDebug = string.Empty;
         public string OutOfBrowserProjectToDebug
         {
             get { return _outOfBrowserProjectToDebug; }
             set { if (string.Compare(_outOfBrowserProjectToDebug, value, StringComparison.Ordinal) != 0) { _outOfBrowserProjectToDebug = value; _UserFileIsDirty = true; } }
         }
 
+        bool _AspNetDebugging;
         internal bool AspNetDebugging
         {
             get { return _AspNetDebugging; }
@@ -871,6 +887,53 @@ namespace Microsoft.VisualStudio.Silverlight
         }
         #endregion
 
+        #region MSBuild properties of the base project
+
+        /// <summary>
+        /// Reads a property of the project file through the base project. A property that cannot
+        /// be read gives "", as MSBuild gives for an undefined property.
+        /// </summary>
+        internal string GetMSBuildProperty(string propertyName)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            string value = null;
+            IVsBuildPropertyStorage storage = _innerVsHierarchy as IVsBuildPropertyStorage;
+            if (storage == null || NativeMethods.Failed(storage.GetPropertyValue(propertyName, null, (uint)_PersistStorageType.PST_PROJECT_FILE, out value)))
+                return string.Empty;
+            return value ?? string.Empty;
+        }
+
+        /// <summary>
+        /// True only for a value that reads as "true" (any case); a missing property is false.
+        /// </summary>
+        internal bool GetMSBuildBoolProperty(string propertyName)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            bool value;
+            return bool.TryParse(GetMSBuildProperty(propertyName), out value) && value;
+        }
+
+        /// <summary>
+        /// Writes a property into the project file through the base project; a null configName
+        /// writes it for every configuration.
+        /// </summary>
+        internal int SetMSBuildProperty(string propertyName, string value, string configName = null)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            IVsBuildPropertyStorage storage = _innerVsHierarchy as IVsBuildPropertyStorage;
+            if (storage == null)
+                return VSConstants.E_NOINTERFACE;
+            return storage.SetPropertyValue(propertyName, configName, (uint)_PersistStorageType.PST_PROJECT_FILE, value);
+        }
+
+        internal int SetMSBuildBoolProperty(string propertyName, bool value, string configName = null)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            return SetMSBuildProperty(propertyName, value ? "true" : "false", configName);
+        }
+
+        #endregion
+
         string _baseProjectFactoryGuid;
 
         bool _disableReparenting;
@@ -879,6 +942,10 @@ namespace Microsoft.VisualStudio.Silverlight
 
         private SLProjectExtender _ProjectExtender;
         private Dictionary<object, SLProjectCfgExtender> _ProjectCfgExtenders;
+
+        // The names under which ProjectExtenderProvider registers the project and configuration extenders.
+        internal const string ProjectExtenderName = "SilverlightProjectExtender";
+        internal const string ProjectCfgExtenderName = "SilverlightProjectCfgExtender";
 
         #endregion
 

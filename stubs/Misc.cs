@@ -1,0 +1,22 @@
+// Stand-in for the IDE's SDK: the types of its smaller namespaces that src/ uses
+// (Microsoft.VisualStudio.Designer.Interfaces, .Shell.Design, .Shell.Interop.Internal, .VWDCommon, VBPackage, ServicesProxy).
+namespace Microsoft.VisualStudio.Designer.Interfaces
+{
+    public enum PersistStorageType
+    {
+    }
+}
+
+
+
+
+
+namespace ServicesProxy
+{
+    public class WcfSilverlightClientGenerationExtension : System.IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+}
