@@ -131,7 +131,7 @@ namespace Microsoft.VisualStudio.Silverlight
         {
             // Runs validation on the child controls, including TableLayoutPanel's Validating
             // handler; OK closes the dialog only if that passes.
-            if (this.Validate(false))
+            if (this.ValidateChildren(ValidationConstraints.None))
                 this.DialogResult = DialogResult.OK;
             else
                 this.PassTextBox.Focus();

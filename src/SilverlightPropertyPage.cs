@@ -93,6 +93,15 @@ namespace Microsoft.VisualStudio.Silverlight
             this._table.SuspendLayout();
             this.SuspendLayout();
 
+            this._xapOutputsCheckBox.Name = "_xapOutputsCheckBox";
+            this._xapFilenameTextBox.Name = "_xapFilenameTextBox";
+            this._appEntryObjectTextBox.Name = "_appEntryObjectTextBox";
+            this._buildManifestCheckBox.Name = "_buildManifestCheckBox";
+            this._manifestTemplateTextBox.Name = "_manifestTemplateTextBox";
+            this._usePlatformExtensionsCheckBox.Name = "_usePlatformExtensionsCheckBox";
+            this._enableOutOfBrowserCheckBox.Name = "_enableOutOfBrowserCheckBox";
+            this._requireInBrowserElevationCheckBox.Name = "_requireInBrowserElevationCheckBox";
+
             this._table.ColumnCount = 2;
             this._table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             this._table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));

@@ -225,11 +225,19 @@ namespace IdeStandIn
     }
 
     /// <summary>The project's browse object: its properties, the active configuration's settings, and the configurations.</summary>
-    public class BaseProjectProperties : ProjectProperties, IVsGetCfgProvider
+    public class BaseProjectProperties : ProjectProperties, IVsGetCfgProvider, IVsBrowseObject
     {
         readonly BaseProject _project;
 
         public BaseProjectProperties(BaseProject project) { _project = project; }
+
+        /// <summary>The project (its outermost flavor) and its root.</summary>
+        public int GetProjectItem(out IVsHierarchy pHier, out uint pitemid)
+        {
+            pHier = _project.Outer as IVsHierarchy;
+            pitemid = VSConstants.VSITEMID_ROOT;
+            return VSConstants.S_OK;
+        }
 
         public ProjectConfigurationProperties ActiveConfigurationSettings
         {
@@ -245,11 +253,18 @@ namespace IdeStandIn
         }
     }
 
-    public class BaseConfigurationProperties : ProjectConfigurationProperties
+    public class BaseConfigurationProperties : ProjectConfigurationProperties, IVsCfgBrowseObject
     {
         readonly BaseProjectCfg _cfg;
 
         public BaseConfigurationProperties(BaseProjectCfg cfg) { _cfg = cfg; }
+
+        public int GetProjectItem(out IVsHierarchy pHier, out uint pitemid)
+        {
+            pHier = _cfg.Project.Outer as IVsHierarchy;
+            pitemid = VSConstants.VSITEMID_ROOT;
+            return VSConstants.S_OK;
+        }
 
         public string OutputPath { get { return _cfg.GetProperty("OutputPath") ?? ""; } }
         public string IntermediatePath { get { return _cfg.GetProperty("IntermediateOutputPath") ?? Path.Combine("obj", _cfg.ConfigurationName) + Path.DirectorySeparatorChar; } }

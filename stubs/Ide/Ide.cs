@@ -19,7 +19,7 @@ using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
 namespace IdeStandIn
 {
-    public class Ide : IOleServiceProvider, IServiceProvider, IVsRegisterProjectTypes
+    public class Ide : IOleServiceProvider, IServiceProvider, IAsyncServiceProvider, IVsRegisterProjectTypes
     {
         /// <summary>The registry root of the stand-in, below HKEY_LOCAL_MACHINE (and HKEY_CURRENT_USER for the user's settings).</summary>
         public const string RegistryRoot = @"Software\IdeStandIn\1.0";
@@ -38,9 +38,10 @@ namespace IdeStandIn
             Current = this;
             Log = Console.Out;
             ThreadHelper.SetUIThread();
+            ServiceProvider.GlobalProvider = new ServiceProvider(this);
             Dialogs.Start(this);
             Solution = new Solution(this);
-            AddService(this, typeof(SVsRegisterProjectTypes), typeof(IVsRegisterProjectTypes));
+            AddService(this, typeof(SVsRegisterProjectTypes), typeof(IVsRegisterProjectTypes), typeof(SAsyncServiceProvider));
             AddService(Solution, typeof(IVsSolution), typeof(EnvDTE.DTE));
             Services.AddAll(this);
         }
@@ -71,6 +72,11 @@ namespace IdeStandIn
         {
             object service;
             return _services.TryGetValue(serviceType.GUID, out service) ? service : null;
+        }
+
+        public System.Threading.Tasks.Task<object> GetServiceAsync(Type serviceType)
+        {
+            return System.Threading.Tasks.Task.FromResult(GetService(serviceType));
         }
 
         int IOleServiceProvider.QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
@@ -168,11 +174,89 @@ namespace IdeStandIn
                 ErrorHandler.ThrowOnFailure(aggregate.InitializeForOuter(projectFile, Path.GetDirectoryName(projectFile), baseProject.Name, 0, ref iid, out unused, out canceled));
                 if (canceled != 0)
                     return null;
-                ErrorHandler.ThrowOnFailure(aggregate.OnAggregationComplete());
                 project = (IVsHierarchy)outer;
+                int hr = aggregate.OnAggregationComplete();
+                if (ErrorHandler.Failed(hr))
+                {
+                    // The flavor refused the load: the IDE reports it and lets the project go.
+                    Print("The project {0} was not opened (0x{1:X8}).", projectFile, hr);
+                    project.Close();
+                    return null;
+                }
             }
             Solution.Add(project, baseProject);
             return project;
+        }
+
+        /// <summary>
+        /// The project's properties as the IDE shows them: the extender that a package's provider gives the
+        /// project's browse object under its browse CATID.
+        /// </summary>
+        public object ProjectExtender(IVsHierarchy project)
+        {
+            object browseObject, catid;
+            project.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_BrowseObject, out browseObject);
+            project.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_BrowseObjectCATID, out catid);
+            return Solution.GetExtenders((string)catid, browseObject).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Upgrades an old project file as the IDE does before opening it: each flavor factory that its
+        /// ProjectTypeGuids name checks the file, and upgrades it when it has to; what the upgrade tells the
+        /// logger is printed. True when the file was upgraded and saved.
+        /// </summary>
+        public bool UpgradeProject(string projectFile)
+        {
+            projectFile = Path.GetFullPath(projectFile);
+            var storage = new UpgradeBuildPropertyStorage(new MSBuildFile(projectFile));
+            var logger = new UpgradeLogger(this);
+            bool upgraded = false;
+            string typeGuids = storage.File.GetProperty("ProjectTypeGuids", null, false) ?? "";
+            foreach (string type in typeGuids.Split(';'))
+            {
+                Guid flavorType;
+                Guid.TryParse(type, out flavorType);
+                var factory = _factories.Values.FirstOrDefault(f => f.Key == flavorType).Value as IVsProjectFlavorUpgradeViaFactory;
+                if (factory == null)
+                    continue;
+                int required;
+                Guid newFactory;
+                ErrorHandler.ThrowOnFailure(factory.UpgradeProjectFlavor_CheckOnly(projectFile, storage, null, null, logger, out required, out newFactory));
+                if (required == 0)
+                    continue;
+                ErrorHandler.ThrowOnFailure(factory.UpgradeProjectFlavor(projectFile, storage, null, null, logger, out required, new string[1], new string[1], out newFactory));
+                upgraded = true;
+            }
+            if (upgraded)
+                storage.File.Save();
+            Print(upgraded ? "upgraded {0}" : "{0} needs no upgrade", projectFile);
+            return upgraded;
+        }
+
+        class UpgradeLogger : IVsUpgradeLogger
+        {
+            readonly Ide _ide;
+
+            public UpgradeLogger(Ide ide)
+            {
+                _ide = ide;
+            }
+
+            public int LogMessage(uint ErrorLevel, string pszProject, string pszSource, string pszDescription)
+            {
+                _ide.Print("upgrade log: {0}: {1}", pszProject, pszDescription);
+                return VSConstants.S_OK;
+            }
+        }
+
+        /// <summary>Closes the solution's projects and disposes the packages, as the IDE does when it exits.</summary>
+        public void Close()
+        {
+            foreach (var project in Solution.Projects.ToList())
+                project.Close();
+            foreach (var package in _packages.Values)
+                package.Dispose();
+            _packages.Clear();
         }
 
         #endregion

@@ -97,11 +97,11 @@ namespace IdeStandIn
             return ppHierarchy == null ? VSConstants.E_FAIL : VSConstants.S_OK;
         }
 
-        /// <summary>Saves the project's file.</summary>
+        /// <summary>Saves the project's file (and its flavors' data).</summary>
         public int SaveSolutionElement(uint grfSaveOpts, IVsHierarchy pHier, uint docCookie)
         {
             foreach (var project in pHier == null ? _projects.Select(p => p.Value) : new[] { BaseOf(pHier) })
-                project?.File.Save();
+                project?.Save();
             return VSConstants.S_OK;
         }
 

@@ -1,0 +1,95 @@
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Silverlight;
+using Xunit;
+
+namespace Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void PackageRegistersItsThreeFactories()
+        {
+            using (var ide = new TestIde())
+            {
+                Assert.Same(SLPackage.Package, ide.Ide.FindPackage(typeof(SLPackage).GUID));
+                var types = ide.Ide.ProjectFactories.Select(f => f.Key).ToList();
+                Assert.Contains(typeof(SLProjectFactory).GUID, types);
+                Assert.Contains(typeof(CSSLProjectFactory).GUID, types);
+                Assert.Contains(typeof(VBSLProjectFactory).GUID, types);
+            }
+        }
+
+        [Fact]
+        public void OpenFlavorsTheProjectAndItsPropertiesReadTheFile()
+        {
+            using (var ide = new TestIde())
+            {
+                var hierarchy = ide.Ide.OpenProject(ide.WriteProject());
+                Assert.IsType<SLProject>(hierarchy);
+                var extender = ide.Ide.ProjectExtender(hierarchy);
+                Assert.Equal("App.xap", TypeDescriptor.GetProperties(extender)["XapFilename"].GetValue(extender));
+            }
+        }
+
+        [Fact]
+        public void PropertySetThroughTheExtenderLandsInTheProjectFile()
+        {
+            using (var ide = new TestIde())
+            {
+                string file = ide.WriteProject();
+                var hierarchy = ide.Ide.OpenProject(file);
+                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(hierarchy);
+                extender.XapFilename = "Other";
+                ide.Ide.Solution.SaveSolutionElement(0, hierarchy, 0);
+                Assert.Contains("<XapFilename>Other.xap</XapFilename>", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
+        public void DebugSettingsSavedToTheUserFileLoadBack()
+        {
+            string file;
+            using (var ide = new TestIde())
+            {
+                file = ide.WriteProject();
+                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(file));
+                extender.StartPageUrl = "Start.html";
+                extender.StartCmdLineArguments = "-x";
+                ide.Ide.Solution.SaveSolutionElement(0, null, 0);
+                Assert.True(File.Exists(file + ".user"));
+            }
+            using (var ide = new TestIde())
+            {
+                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(file));
+                Assert.Equal("Start.html", extender.StartPageUrl);
+                Assert.Equal("-x", extender.StartCmdLineArguments);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheRuntimeTheLinkDialogShowsAndTheLoadStops()
+        {
+            using (var ide = new TestIde(runtime: false))
+            {
+                Assert.Null(ide.Ide.OpenProject(ide.WriteProject()));
+                Assert.Contains("go.example/fwlink", ide.Printed);
+            }
+        }
+
+        [Fact]
+        public void UpgradeRewritesAnOldImport()
+        {
+            using (var ide = new TestIde())
+            {
+                string file = ide.WriteProject(import: "v4.0");
+                Assert.True(ide.Ide.UpgradeProject(file));
+                string text = File.ReadAllText(file);
+                Assert.Contains(@"Silverlight\$(SilverlightVersion)\Microsoft.Silverlight.CSharp.targets", text);
+                Assert.Contains("upgrade log:", ide.Printed);
+            }
+        }
+    }
+}
