@@ -15,7 +15,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: Example open|set|upgrade PROJECT [PROPERTY VALUE]");
+            Console.Error.WriteLine("usage: Example open|set|upgrade|page PROJECT [PROPERTY VALUE | debug|silverlight|signing]");
             return 2;
         }
         var ide = new Ide();
@@ -53,6 +53,8 @@ static class Program
                 return 0;
             case "upgrade":
                 return ide.UpgradeProject(project) ? 0 : 1;
+            case "page":
+                return ide.ShowPropertyPage(ide.OpenProject(project), rest[0]) ? 0 : 1;
         }
         Console.Error.WriteLine("unknown verb " + verb);
         return 2;

@@ -41,6 +41,7 @@ namespace IdeStandIn
         // The CATIDs under which the project's browse, automation and configuration browse objects are extended.
         public const string ProjectBrowseCATID = "{5A3F3C0E-2B61-4E3A-9B4C-6E0B3F1D2C11}";
         public const string ProjectAutomationCATID = "{610D4614-D0D5-11D2-8599-006097C68E81}";
+        public const string DebugPageClsid = "{6185191F-1008-4FB2-A715-3A4E4F27E610}";
         public const string ProjectCfgBrowseCATID = "{5A3F3C0E-2B61-4E3A-9B4C-6E0B3F1D2C12}";
 
         // The item types that are files or folders of the tree; others (references, ...) are not shown.
@@ -531,6 +532,12 @@ namespace IdeStandIn
                 case (int)__VSHPROPID4.VSHPROPID_TargetFrameworkMoniker:
                     if (!root || TargetFrameworkMoniker == null) return VSConstants.E_NOTIMPL;
                     pvar = TargetFrameworkMoniker; break;
+                case (int)__VSHPROPID2.VSHPROPID_PropertyPagesCLSIDList:
+                case (int)__VSHPROPID2.VSHPROPID_PriorityPropertyPagesCLSIDList:
+                case (int)__VSHPROPID2.VSHPROPID_CfgPropertyPagesCLSIDList:
+                    // The base project's own pages (the stand-in has only its Debug page, which flavors may replace).
+                    if (!root) return VSConstants.E_NOTIMPL;
+                    pvar = DebugPageClsid; break;
                 default:
                     return VSConstants.E_NOTIMPL;
             }

@@ -1,6 +1,8 @@
 // The IDE stand-in's own part: the user in front of the dialogs. A modal dialog or message box that the code
 // shows is printed (its title, text and fields) and answered as the IDESTANDIN_ANSWER setting says (OK by
-// default; Cancel, Yes, No): OK presses the dialog's accept button, so the dialog's own checks run.
+// default; Cancel, Yes, No): OK presses the dialog's accept button, so the dialog's own checks run. Before it
+// answers, the user fills the fields that IDESTANDIN_FIELDS names ("control=value;..." by the controls' names;
+// "true"/"false" for check boxes and option buttons, "click" presses a button).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,6 +71,21 @@ namespace IdeStandIn
 
         static void Press(Form form)
         {
+            foreach (string field in (Environment.GetEnvironmentVariable("IDESTANDIN_FIELDS") ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = field.Split(new[] { '=' }, 2);
+                var control = All(form).FirstOrDefault(c => c.Name == pair[0]);
+                if (control is Button && pair[1] == "click")
+                    ((Button)control).PerformClick();
+                else if (control is CheckBox)
+                    ((CheckBox)control).Checked = bool.Parse(pair[1]);
+                else if (control is RadioButton)
+                    ((RadioButton)control).Checked = bool.Parse(pair[1]);
+                else if (control != null)
+                    control.Text = pair[1];
+            }
+            if (!form.Visible)
+                return;
             DialogResult result;
             Enum.TryParse(Answer, true, out result);
             if (result == DialogResult.OK && form.AcceptButton != null)

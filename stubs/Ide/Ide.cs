@@ -19,7 +19,7 @@ using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
 namespace IdeStandIn
 {
-    public class Ide : IOleServiceProvider, IServiceProvider, IAsyncServiceProvider, IVsRegisterProjectTypes
+    public partial class Ide : IOleServiceProvider, IServiceProvider, IAsyncServiceProvider, IVsRegisterProjectTypes
     {
         /// <summary>The registry root of the stand-in, below HKEY_LOCAL_MACHINE (and HKEY_CURRENT_USER for the user's settings).</summary>
         public const string RegistryRoot = @"Software\IdeStandIn\1.0";

@@ -87,10 +87,14 @@ namespace IdeStandIn
             return VSConstants.S_OK;
         }
 
-        /// <summary>The stand-in has no main window.</summary>
+        System.Windows.Forms.Form _mainWindow;
+
+        /// <summary>The IDE's main window, which owns its dialogs; the stand-in keeps it hidden.</summary>
         public int GetDialogOwnerHwnd(out IntPtr phwnd)
         {
-            phwnd = IntPtr.Zero;
+            if (_mainWindow == null)
+                _mainWindow = new System.Windows.Forms.Form { Text = "IDE stand-in", ShowInTaskbar = false };
+            phwnd = _mainWindow.Handle;
             return VSConstants.S_OK;
         }
 
