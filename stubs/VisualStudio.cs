@@ -67,8 +67,8 @@ namespace Microsoft.VisualStudio
 
         public enum VSStd2KCmdID
         {
-            VIEWCODE = 0x1b1,
-            VIEWFORM = 0x1b2,
+            VIEWCODE = 0x662,
+            VIEWFORM = 0x661,
             VIEWMARKUP = 0x1c1,
             VIEWCOMPONENTDESIGNER = 0x1c9,
             SETASSTARTPAGE = 0x44c,

@@ -44,6 +44,7 @@ namespace IdeStandIn
             AddService(this, typeof(SVsRegisterProjectTypes), typeof(IVsRegisterProjectTypes), typeof(SAsyncServiceProvider));
             AddService(Solution, typeof(IVsSolution), typeof(EnvDTE.DTE));
             Services.AddAll(this);
+            Templates.Install(this);
         }
 
         /// <summary>Writes one line of what the IDE was asked to do.</summary>
@@ -150,13 +151,13 @@ namespace IdeStandIn
         public IVsHierarchy OpenProject(string projectFile)
         {
             projectFile = Path.GetFullPath(projectFile);
-            var baseProject = new BaseProject(projectFile, this);
+            var baseProject = WebProject.IsWebProject(projectFile) ? new WebProject(projectFile, this) : new BaseProject(projectFile, this);
             IVsHierarchy project = baseProject;
             string typeGuids = baseProject.File.GetProperty("ProjectTypeGuids", null, false) ?? "";
             foreach (string type in typeGuids.Split(';').Reverse().Skip(1))
             {
                 Guid flavorType;
-                if (!Guid.TryParse(type, out flavorType))
+                if (!Guid.TryParse(type, out flavorType) || flavorType == WebProject.WebApplicationType)
                     continue;
                 var factory = _factories.Values.FirstOrDefault(f => f.Key == flavorType).Value as IVsAggregatableProjectFactory;
                 if (factory == null)

@@ -1,6 +1,7 @@
 // Stand-in for the SL runtime and SDK setup, which are installed outside this project: it registers a
 // stand-in install on this machine (the registry keys that the package reads, pointing at a folder that it
-// creates with the SDK's Silverlight.js and reference assemblies folder) and the IDE's designer host for the
+// creates with the SDK's Silverlight.js, reference assemblies folder and client libraries folder, whose
+// System.Xml.Linq.dll is an empty placeholder) and the IDE's designer host for the
 // version. With runtime false it removes the runtime's keys, as on a machine without the runtime.
 using System.IO;
 using Microsoft.Win32;
@@ -17,6 +18,7 @@ namespace IdeStandIn
             string sdk = Path.Combine(folder, "SDK");
             Directory.CreateDirectory(Path.Combine(sdk, "Reference"));
             Directory.CreateDirectory(Path.Combine(sdk, "Libraries"));
+            File.WriteAllText(Path.Combine(sdk, "Libraries", "System.Xml.Linq.dll"), "");
             File.WriteAllText(Path.Combine(sdk, "Silverlight.js"), "// Silverlight.js of the stand-in SDK\n");
             using (var key = Registry.LocalMachine.CreateSubKey(SdkKey + @"\Install Path"))
                 key.SetValue("", sdk);

@@ -189,9 +189,11 @@ namespace IdeStandIn
             LastBuildInfo = 0;
         }
 
+        /// <summary>Creates and opens a project from a template (Templates.NewProject); like the IDE's, it hands back no project.</summary>
         public Project AddFromTemplate(string FileName, string Destination, string ProjectName, bool Exclusive)
         {
-            throw new NotImplementedException("AddFromTemplate");
+            Templates.NewProject(_ide, FileName, Destination, ProjectName, Exclusive);
+            return null;
         }
 
         public void UnregisterExtenderProvider(int Cookie)

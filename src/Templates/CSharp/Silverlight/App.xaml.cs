@@ -1,0 +1,19 @@
+using System;
+using System.Windows;
+
+namespace $safeprojectname$
+{
+    public partial class App : Application
+    {
+        public App()
+        {
+            this.Startup += this.Application_Startup;
+            InitializeComponent();
+        }
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            this.RootVisual = new MainPage();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+if (!window.$scriptnamespace$)
+    window.$scriptnamespace$ = {};
+
+$scriptnamespace$.$safeitemname$ = {
+    onLoaded: function (sender, eventArgs) {
+    }
+};

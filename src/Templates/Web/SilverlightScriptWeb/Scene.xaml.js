@@ -1,0 +1,7 @@
+if (!window.$safeprojectname$)
+    window.$safeprojectname$ = {};
+
+$safeprojectname$.Scene = {
+    onLoaded: function (sender, eventArgs) {
+    }
+};
