@@ -19,7 +19,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: Example open|set|upgrade|page PROJECT [PROPERTY VALUE | debug|silverlight|signing] | new-project NAME FOLDER [CSharp|VisualBasic] | new-item PROJECT customcontrol|xaml|script NAME | link WEBPROJECT [APPLICATION...]");
+            Console.Error.WriteLine("usage: Example open|set|upgrade|page PROJECT [PROPERTY VALUE | debug|silverlight|signing] | new-project NAME FOLDER [CSharp|VisualBasic] | new-item PROJECT customcontrol|xaml|script NAME | link WEBPROJECT [APPLICATION...] | add PROJECT FILE | rename PROJECT ITEM NEWNAME | command PROJECT ITEM COMMAND | filter PROJECT TEMPLATE | debug PROJECT [--no-debug] | build PROJECT");
             return 2;
         }
         var ide = new Ide();
@@ -57,6 +57,13 @@ static class Program
                 return 0;
             case "upgrade":
                 return ide.UpgradeProject(project) ? 0 : 1;
+            case "debug":
+                ide.OpenProject(project);
+                return ide.StartDebugging(rest.Contains("--no-debug")) ? 0 : 1;
+            case "build":
+                var built = ide.OpenProject(project);
+                ide.Solution.BuildProject(ide.Solution.Name, ide.Solution.UniqueNameOf(ide.Solution.BaseOf(built)), true);
+                return ide.Solution.LastBuildInfo == 0 ? 0 : 1;
             case "page":
                 return ide.ShowPropertyPage(ide.OpenProject(project), rest[0]) ? 0 : 1;
             case "new-project":
@@ -84,6 +91,31 @@ static class Program
                     Templates.NewItem(ide, selected, rest[0] == "xaml" ? @"Items\XamlPage\XamlPage.vstemplate" : @"Items\" + language + @"\CustomControl\CustomControl.vstemplate", rest[1]);
                 foreach (var each in ide.Solution.Projects)
                     Console.WriteLine("{0}: {1}", ide.Solution.BaseOf(each).FullPath, string.Join(", ", ide.Solution.BaseOf(each).Nodes.Where(n => !n.IsFolder && n.Element != null).Select(n => n.Include)));
+                return 0;
+            case "add":
+                // Add Existing Item on the project node.
+                var target = ide.OpenProject(project);
+                ErrorHandler.ThrowOnFailure(ide.AddExistingItem(target, rest[0]));
+                ide.Solution.SaveSolutionElement(0, target, 0);
+                ide.PrintTree(target);
+                return 0;
+            case "rename":
+                // The user edits the item's label in Solution Explorer.
+                var renamed = ide.OpenProject(project);
+                ErrorHandler.ThrowOnFailure(ide.Rename(renamed, ide.FindItem(renamed, rest[0]), rest[1]));
+                ide.Solution.SaveSolutionElement(0, renamed, 0);
+                ide.PrintTree(renamed);
+                return 0;
+            case "command":
+                // A command of the item's context menu ("." is the project node); the design tool's stand-in is installed.
+                BlendInstall.Register(Path.Combine(Path.GetTempPath(), "ide-stand-in-blend"));
+                var commanded = ide.OpenProject(project);
+                bool ran = ide.RunCommand(commanded, rest[0] == "." ? VSConstants.VSITEMID_ROOT : ide.FindItem(commanded, rest[0]), rest[1]);
+                ide.Solution.SaveSolutionElement(0, commanded, 0);
+                return ran ? 0 : 1;
+            case "filter":
+                // The Add Item dialog on the project node, for one template.
+                ide.ShowsTemplate(ide.OpenProject(project), VSConstants.VSITEMID_ROOT, rest[0]);
                 return 0;
             case "link":
                 return Link(ide, ide.OpenProject(project), rest);

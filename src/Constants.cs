@@ -114,8 +114,8 @@ namespace Microsoft.VisualStudio.Silverlight
 		public const string ExpressionBlendRegkey = @"Software\Microsoft\Expression\Blend\VS";
 		public const string BlendLaunchPathValue = "BlendLaunchPath";
 		/// <summary>
-		/// The launch path's arguments: {0} is the project file and {1} the page; both are quoted
-		/// so paths containing spaces survive.
+		/// {0} is the launch path and {1} the file; both are quoted so paths containing spaces
+		/// survive.
 		/// </summary>
 		public const string BlendCmdLineFormat = "\"{0}\" /file:\"{1}\"";
 		

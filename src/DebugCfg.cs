@@ -487,7 +487,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 _project.OnBeforeDebugLaunch(out bDebugLaunchIsValid);
 
                 // Check if it's ok to continue with Debug Launch
-                if (bDebugLaunchIsValid == true)
+                if (bDebugLaunchIsValid == false)
                 {
                     return hr;
                 }

@@ -539,7 +539,7 @@ namespace Microsoft.VisualStudio.Silverlight
             VsHierarchyItem oldCodeBehindItem)
         {
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-            // This flag is set for the whole code-behind move and left set afterwards.
+            // This flag is set for the whole code-behind move.
             _disableReparenting = true;
 
             VsHierarchyItem parentItem = VsHierarchyItem.CreateFromMoniker(newMkDocument, this);
@@ -553,7 +553,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 var oldCodeBehindPath = oldCodeBehindItem.FullPath();
                 await SaveAsNestedFileAsync(parentItem, oldCodeBehindItem, oldCodeBehindPath, newCodeBehindPath);
             }
-            _disableReparenting = true;
+            _disableReparenting = false;
         }
 
         public async Task<bool> SaveAsNestedFileAsync(

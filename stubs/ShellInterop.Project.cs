@@ -41,6 +41,7 @@ namespace Microsoft.VisualStudio.Shell.Interop
 
     public enum VSSAVEFLAGS
     {
+        VSSAVE_SaveAs = 1,
     }
 
     public interface IVsHierarchyDropDataSource
@@ -251,6 +252,8 @@ namespace Microsoft.VisualStudio.Shell.Interop
         int Close();
     }
 
+    // The configuration interfaces that a flavor configuration serves by IID (get_CfgType) have GUIDs of their own.
+    [System.Runtime.InteropServices.Guid("1A0246B1-C33A-4AFD-AD2F-CFDF606B2BBB")]
     public interface IVsDebuggableProjectCfg
     {
         int get_DisplayName(out string name);
@@ -271,11 +274,13 @@ namespace Microsoft.VisualStudio.Shell.Interop
         int QueryDebugLaunch(uint grfLaunch, out int pfCanLaunch);
     }
 
+    [System.Runtime.InteropServices.Guid("B2BEB0A8-98DD-4D6B-9380-59FCB79DC37D")]
     public interface IVsDebuggableProjectCfg2 : IVsDebuggableProjectCfg
     {
         int OnBeforeDebugLaunch(uint grfLaunch);
     }
 
+    [System.Runtime.InteropServices.Guid("67E537B6-6FD1-45DA-8278-72D73C6D6131")]
     public interface IVsQueryDebuggableProjectCfg
     {
         int QueryDebugTargets(uint grfLaunch, uint cTargets, VsDebugTargetInfo2[] rgDebugTargetInfo, uint[] cActual);
@@ -299,6 +304,7 @@ namespace Microsoft.VisualStudio.Shell.Interop
 
     // ---- BuildableProjectCfg ----
 
+    [System.Runtime.InteropServices.Guid("59A42C8A-B24F-4523-A5C4-8B08E1B3C0B2")]
     public interface IVsBuildableProjectCfg
     {
         int AdviseBuildStatusCallback(IVsBuildStatusCallback pIVsBuildStatusCallback, out uint pdwCookie);
@@ -317,6 +323,7 @@ namespace Microsoft.VisualStudio.Shell.Interop
 
     // ---- ProjectFlavorCfgOutputGroups, VsOutputGroupWrapper ----
 
+    [System.Runtime.InteropServices.Guid("079209A7-02BB-4630-AA8E-43E5FC3D6F15")]
     public interface IVsProjectFlavorCfgOutputGroups
     {
         int CustomizeOutputGroup(IVsOutputGroup pIn, out IVsOutputGroup pOut);

@@ -517,17 +517,20 @@ namespace Microsoft.VisualStudio.Shell.Interop
 
     // ---- structs -----------------------------------------------------------------------------------
 
-    /// <summary>One debug target; DebugCfg packs these into unmanaged memory with Marshal.StructureToPtr.</summary>
+    /// <summary>
+    /// One debug target; DebugCfg packs these into unmanaged memory with Marshal.StructureToPtr. The strings are wide
+    /// C strings (Mono cannot marshal BSTR fields of a structure).
+    /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct VsDebugTargetInfo2
     {
         public uint cbSize;
         public uint dlo;
         public uint LaunchFlags;
-        [MarshalAs(UnmanagedType.BStr)] public string bstrExe;
-        [MarshalAs(UnmanagedType.BStr)] public string bstrArg;
-        [MarshalAs(UnmanagedType.BStr)] public string bstrCurDir;
-        [MarshalAs(UnmanagedType.BStr)] public string bstrOptions;
+        [MarshalAs(UnmanagedType.LPWStr)] public string bstrExe;
+        [MarshalAs(UnmanagedType.LPWStr)] public string bstrArg;
+        [MarshalAs(UnmanagedType.LPWStr)] public string bstrCurDir;
+        [MarshalAs(UnmanagedType.LPWStr)] public string bstrOptions;
         public uint dwProcessId;
         public Guid guidLaunchDebugEngine;
         public uint dwDebugEngineCount;

@@ -639,25 +639,25 @@ namespace IdeStandIn
             return _eventSinks.Remove(dwCookie) ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
         }
 
-        // The base project adds no commands of its own: every command is left to the IDE.
+        // The base project's commands for an item (SolutionExplorer.cs); as a command target, for the selected item.
         public int QueryStatusCommand(uint itemid, ref Guid pguidCmdGroup, uint cCmds, OleInterop.OLECMD[] prgCmds, IntPtr pCmdText)
         {
-            return VSConstants.OLECMDERR_E_NOTSUPPORTED;
+            return QueryCommands(Node(itemid), pguidCmdGroup, cCmds, prgCmds);
         }
 
         public int ExecCommand(uint itemid, ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
-            return VSConstants.OLECMDERR_E_NOTSUPPORTED;
+            return RunCommand(Node(itemid), pguidCmdGroup, nCmdID);
         }
 
         public int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OleInterop.OLECMD[] prgCmds, IntPtr pCmdText)
         {
-            return VSConstants.OLECMDERR_E_NOTSUPPORTED;
+            return QueryCommands(SelectedNode(), pguidCmdGroup, cCmds, prgCmds);
         }
 
         public int Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
-            return VSConstants.OLECMDERR_E_NOTSUPPORTED;
+            return RunCommand(SelectedNode(), pguidCmdGroup, nCmdID);
         }
 
         #endregion

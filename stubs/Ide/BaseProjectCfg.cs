@@ -61,7 +61,7 @@ namespace IdeStandIn
         public IEnumerable<IVsCfgProviderEvents> EventSinks { get { return _sinks.Values.ToList(); } }
     }
 
-    public class BaseProjectCfg : IVsProjectCfg2
+    public partial class BaseProjectCfg : IVsProjectCfg2
     {
         readonly BaseProject _project;
         readonly BaseCfgProvider _provider;
@@ -154,9 +154,6 @@ namespace IdeStandIn
         public int get_UpdateSequenceNumber(OleInterop.ULARGE_INTEGER[] li) { return VSConstants.E_NOTIMPL; }
         public int EnumOutputs(out IVsEnumOutputs eo) { eo = null; return VSConstants.E_NOTIMPL; }
         public int OpenOutput(string name, out IVsOutput output) { output = null; return VSConstants.E_NOTIMPL; }
-
-        // IVsProjectCfg2
-        public int OpenOutputGroup(string szCanonicalName, out IVsOutputGroup ppIVsOutputGroup) { ppIVsOutputGroup = null; return VSConstants.E_NOTIMPL; }
     }
 
     /// <summary>

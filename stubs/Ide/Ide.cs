@@ -71,6 +71,9 @@ namespace IdeStandIn
 
         public object GetService(Type serviceType)
         {
+            // The command table's type has no GUID of its own here.
+            if (serviceType == typeof(System.ComponentModel.Design.IMenuCommandService))
+                return Commands;
             object service;
             return _services.TryGetValue(serviceType.GUID, out service) ? service : null;
         }

@@ -28,6 +28,9 @@ namespace IdeStandIn
             ide.AddService(new UIHostLocale(), typeof(IUIHostLocale), typeof(IUIHostLocale2));
             ide.AddService(new LocalRegistry(), typeof(ILocalRegistry), typeof(ILocalRegistry2));
             ide.AddService(new StrongNameKeys(), typeof(SVsStrongNameKeys), typeof(IVsStrongNameKeys));
+            ide.AddService(new Debugger(ide), typeof(IVsDebugger), typeof(IVsDebugger2));
+            ide.AddService(new OpenDocument(ide), typeof(IVsUIShellOpenDocument));
+            ide.AddComService(WebBrowserService.IID, new WebBrowserService(ide));
         }
     }
 
@@ -51,6 +54,10 @@ namespace IdeStandIn
                     return VSConstants.S_OK;
                 case (int)__VSSPROPID.VSSPROPID_IsInCommandLineMode:
                     pvar = Environment.GetEnvironmentVariable("IDESTANDIN_CMDLINE") == "1";
+                    return VSConstants.S_OK;
+                case -9008:
+                    // The option "before building": 0 saves all changes without asking (2 would not save).
+                    pvar = 0;
                     return VSConstants.S_OK;
             }
             return VSConstants.E_INVALIDARG;

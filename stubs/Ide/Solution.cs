@@ -186,7 +186,8 @@ namespace IdeStandIn
         public void BuildProject(string SolutionConfiguration, string ProjectUniqueName, bool WaitForBuildToFinish)
         {
             _ide.Print("build {0} ({1})", ProjectUniqueName, SolutionConfiguration);
-            LastBuildInfo = 0;
+            var buildManager = (SolutionBuildManager)_ide.GetService(typeof(IVsSolutionBuildManager));
+            LastBuildInfo = buildManager.Build(FindByUniqueName(ProjectUniqueName)) ? 0 : 1;
         }
 
         /// <summary>Creates and opens a project from a template (Templates.NewProject); like the IDE's, it hands back no project.</summary>

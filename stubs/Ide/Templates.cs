@@ -46,8 +46,6 @@ namespace IdeStandIn
                     entry.SetValue("AspNetLanguage", "C#");
                 }
             }
-            if (ide.GetService(typeof(IVsUIShellOpenDocument)) == null)
-                ide.AddService(new TemplateDocumentOpener(ide), typeof(IVsUIShellOpenDocument));
         }
 
         /// <summary>
@@ -246,52 +244,6 @@ namespace IdeStandIn
         public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
         {
             return ((IOleServiceProvider)_ide).QueryService(ref guidService, ref riid, out ppvObject);
-        }
-    }
-
-    /// <summary>The IDE's open-document service as far as the templates use it: it prints the document it was asked to open.</summary>
-    public class TemplateDocumentOpener : IVsUIShellOpenDocument
-    {
-        readonly Ide _ide;
-
-        public TemplateDocumentOpener(Ide ide)
-        {
-            _ide = ide;
-        }
-
-        public int OpenDocumentViaProject(string pszMkDocument, ref Guid rguidLogicalView, out IOleServiceProvider ppSP, out IVsUIHierarchy ppHier, out uint pitemid, out IVsWindowFrame ppWindowFrame)
-        {
-            ppSP = null;
-            ppHier = null;
-            pitemid = VSConstants.VSITEMID_NIL;
-            ppWindowFrame = null;
-            _ide.Print("open {0}", pszMkDocument);
-            return VSConstants.S_OK;
-        }
-
-        public int OpenDocumentViaProjectWithSpecific(string pszMkDocument, uint grfEditorFlags, ref Guid rguidEditorType, string pszPhysicalView, ref Guid rguidLogicalView, out IOleServiceProvider ppSP, out IVsUIHierarchy ppHier, out uint pitemid, out IVsWindowFrame ppWindowFrame)
-        {
-            return OpenDocumentViaProject(pszMkDocument, ref rguidLogicalView, out ppSP, out ppHier, out pitemid, out ppWindowFrame);
-        }
-
-        public int GetFirstDefaultPreviewer(out string pbstrDefBrowserPath, out int pfIsInternalBrowser, out int pfIsSystemBrowser)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int OpenStandardPreviewer(uint ospOpenDocPreviewer, string pszURL, uint reserved1, uint reserved2)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int IsDocumentOpen(IVsUIHierarchy pHierCaller, uint itemidCaller, string pszMkDocument, ref Guid rguidLogicalView, uint grfIDO, out IVsUIHierarchy ppHierOpen, uint[] pitemidOpen, out IVsWindowFrame ppWindowFrame, out int pfOpen)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int OpenSpecificEditor(uint grfOpenSpecific, string pszMkDocument, ref Guid rguidEditorType, string pszPhysicalView, ref Guid rguidLogicalView, string pszOwnerCaption, IVsUIHierarchy pHier, uint itemid, IntPtr punkDocDataExisting, IOleServiceProvider pSPHierContext, out IVsWindowFrame ppWindowFrame)
-        {
-            throw new NotImplementedException();
         }
     }
 }
