@@ -8,6 +8,15 @@ namespace Tests
 {
     public class DebugTests
     {
+        /// <summary>Opens an SL application project, with one more item and its file where one is named; returns its extender.</summary>
+        static SLProjectExtender Open(TestIde ide, string itemType = null, string name = null, string text = "")
+        {
+            string file = ide.WriteProject(items: name == null ? "" : "<" + itemType + " Include=\"" + name + "\" />");
+            if (name != null)
+                File.WriteAllText(Path.Combine(Path.GetDirectoryName(file), name), text);
+            return (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(file));
+        }
+
         [Fact]
         public void F5DebugsTheBrowserOnTheDynamicTestPage()
         {
@@ -26,9 +35,7 @@ namespace Tests
         {
             using (var ide = new TestIde())
             {
-                string file = ide.WriteProject(items: @"<Content Include=""Start.html"" />");
-                File.WriteAllText(Path.Combine(Path.GetDirectoryName(file), "Start.html"), "<html/>");
-                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(file));
+                var extender = Open(ide, "Content", "Start.html", "<html/>");
                 extender.DebugStartAction = (int)StartAction.SpecificPage;
                 extender.StartPageUrl = "Start.html";
                 Assert.True(ide.Ide.StartDebugging(true));
@@ -43,7 +50,7 @@ namespace Tests
         {
             using (var ide = new TestIde())
             {
-                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(ide.WriteProject()));
+                var extender = Open(ide);
                 extender.DebugStartAction = (int)StartAction.SpecificPage;
                 extender.StartPageUrl = "Missing.html";
                 Assert.False(ide.Ide.StartDebugging(false));
@@ -82,7 +89,7 @@ namespace Tests
         {
             using (var ide = new TestIde())
             {
-                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(ide.WriteProject()));
+                var extender = Open(ide);
                 extender.DebugStartAction = (int)StartAction.OfflineApplication;
                 Assert.False(ide.Ide.StartDebugging(false));
                 Assert.Contains(SR.GetString(SR.Project_AppNotConfiguredForOOB, "App"), ide.Printed);
@@ -100,9 +107,7 @@ namespace Tests
         {
             using (var ide = new TestIde())
             {
-                string file = ide.WriteProject(items: @"<None Include=""ServiceReferences.ClientConfig"" />");
-                File.WriteAllText(Path.Combine(Path.GetDirectoryName(file), "ServiceReferences.ClientConfig"), "<configuration/>");
-                ide.Ide.OpenProject(file);
+                Open(ide, "None", "ServiceReferences.ClientConfig", "<configuration/>");
                 Dialogs.Answer = "No";
                 Assert.True(ide.Ide.StartDebugging(false));
                 Assert.Contains(SR.GetString(SR.Project_WebRefWarnOnDebugMsg, "App"), ide.Printed);

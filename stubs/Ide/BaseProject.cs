@@ -49,8 +49,8 @@ namespace IdeStandIn
 
         readonly IServiceProvider _site;
         readonly Dictionary<uint, BaseProjectNode> _nodes = new Dictionary<uint, BaseProjectNode>();
-        readonly Dictionary<uint, IVsHierarchyEvents> _eventSinks = new Dictionary<uint, IVsHierarchyEvents>();
-        uint _nextId = 1, _nextCookie = 1;
+        readonly Sinks<IVsHierarchyEvents> _eventSinks = new Sinks<IVsHierarchyEvents>();
+        uint _nextId = 1;
         Guid _projectGuid;
         bool _dirty;
 
@@ -269,7 +269,7 @@ namespace IdeStandIn
             node.Parent.Children.Remove(node);
             _nodes.Remove(node.ItemId);
             _dirty = true;
-            foreach (var sink in _eventSinks.Values.ToList())
+            foreach (var sink in _eventSinks.Listeners)
                 sink.OnItemDeleted(node.ItemId);
         }
 
@@ -293,7 +293,7 @@ namespace IdeStandIn
                 if (string.Equals(File.GetMetadata(child.Element, "DependentUpon"), oldName, StringComparison.OrdinalIgnoreCase))
                     File.SetMetadata(child.Element, "DependentUpon", newName);
             _dirty = true;
-            foreach (var sink in _eventSinks.Values.ToList())
+            foreach (var sink in _eventSinks.Listeners)
                 sink.OnPropertyChanged(node.ItemId, (int)__VSHPROPID.VSHPROPID_Name, 0);
             return VSConstants.S_OK;
         }
@@ -302,7 +302,7 @@ namespace IdeStandIn
         {
             int index = node.Parent.Children.IndexOf(node);
             uint previous = index > 0 ? node.Parent.Children[index - 1].ItemId : VSConstants.VSITEMID_NIL;
-            foreach (var sink in _eventSinks.Values.ToList())
+            foreach (var sink in _eventSinks.Listeners)
                 sink.OnItemAdded(node.Parent.ItemId, previous, node.ItemId);
         }
 
@@ -314,7 +314,7 @@ namespace IdeStandIn
             node.Parent = owner ?? FolderNodeOf(Path.GetDirectoryName(node.FullPath));
             node.Parent.Children.Add(node);
             _dirty = true;
-            foreach (var sink in _eventSinks.Values.ToList())
+            foreach (var sink in _eventSinks.Listeners)
                 sink.OnItemDeleted(node.ItemId);
             RaiseItemAdded(node);
         }
@@ -336,7 +336,7 @@ namespace IdeStandIn
             File.SetMetadata(node.Element, name, value);
             _dirty = true;
             if (name == "SubType")
-                foreach (var sink in _eventSinks.Values.ToList())
+                foreach (var sink in _eventSinks.Listeners)
                     sink.OnPropertyChanged(node.ItemId, (int)__VSHPROPID.VSHPROPID_ItemSubType, 0);
         }
 
@@ -629,14 +629,12 @@ namespace IdeStandIn
 
         public int AdviseHierarchyEvents(IVsHierarchyEvents pEventSink, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _eventSinks[pdwCookie] = pEventSink;
-            return VSConstants.S_OK;
+            return _eventSinks.Advise(pEventSink, out pdwCookie);
         }
 
         public int UnadviseHierarchyEvents(uint dwCookie)
         {
-            return _eventSinks.Remove(dwCookie) ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
+            return _eventSinks.Unadvise(dwCookie);
         }
 
         // The base project's commands for an item (SolutionExplorer.cs); as a command target, for the selected item.

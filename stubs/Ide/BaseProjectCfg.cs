@@ -15,8 +15,7 @@ namespace IdeStandIn
     {
         readonly BaseProject _project;
         readonly Dictionary<string, BaseProjectCfg> _cfgs = new Dictionary<string, BaseProjectCfg>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<uint, IVsCfgProviderEvents> _sinks = new Dictionary<uint, IVsCfgProviderEvents>();
-        uint _nextCookie = 1;
+        readonly Sinks<IVsCfgProviderEvents> _sinks = new Sinks<IVsCfgProviderEvents>();
 
         public BaseCfgProvider(BaseProject project) { _project = project; }
 
@@ -47,18 +46,16 @@ namespace IdeStandIn
 
         public int AdviseCfgProviderEvents(IVsCfgProviderEvents pCPE, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pCPE;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pCPE, out pdwCookie);
         }
 
         public int UnadviseCfgProviderEvents(uint dwCookie)
         {
-            return _sinks.Remove(dwCookie) ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
+            return _sinks.Unadvise(dwCookie);
         }
 
         /// <summary>The sinks that AdviseCfgProviderEvents registered (for the IDE's configuration changes).</summary>
-        public IEnumerable<IVsCfgProviderEvents> EventSinks { get { return _sinks.Values.ToList(); } }
+        public IEnumerable<IVsCfgProviderEvents> EventSinks { get { return _sinks.Listeners; } }
     }
 
     public partial class BaseProjectCfg : IVsProjectCfg2
@@ -163,8 +160,7 @@ namespace IdeStandIn
     public class BaseBuildableCfg : IVsBuildableProjectCfg
     {
         readonly BaseProjectCfg _cfg;
-        readonly Dictionary<uint, IVsBuildStatusCallback> _callbacks = new Dictionary<uint, IVsBuildStatusCallback>();
-        uint _nextCookie = 1;
+        readonly Sinks<IVsBuildStatusCallback> _callbacks = new Sinks<IVsBuildStatusCallback>();
 
         public BaseBuildableCfg(BaseProjectCfg cfg) { _cfg = cfg; }
 
@@ -184,14 +180,12 @@ namespace IdeStandIn
 
         public int AdviseBuildStatusCallback(IVsBuildStatusCallback pIVsBuildStatusCallback, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _callbacks[pdwCookie] = pIVsBuildStatusCallback;
-            return VSConstants.S_OK;
+            return _callbacks.Advise(pIVsBuildStatusCallback, out pdwCookie);
         }
 
         public int UnadviseBuildStatusCallback(uint dwCookie)
         {
-            return _callbacks.Remove(dwCookie) ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
+            return _callbacks.Unadvise(dwCookie);
         }
 
         public int QueryStartBuild(uint dwOptions, int[] pfSupported, int[] pfReady) { return Answer(pfSupported, 0, pfReady); }

@@ -2,7 +2,6 @@
 // Start Without Debugging (Ctrl+F5) commands. The debugger reads back each target that it is asked to launch and
 // prints it (operation, program or URL, arguments, folder, options, launch flags, engines); it starts nothing.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -15,8 +14,7 @@ namespace IdeStandIn
     public class Debugger : IVsDebugger, IVsDebugger2
     {
         readonly Ide _ide;
-        readonly Dictionary<uint, IVsDebuggerEvents> _sinks = new Dictionary<uint, IVsDebuggerEvents>();
-        uint _nextCookie = 1;
+        readonly Sinks<IVsDebuggerEvents> _sinks = new Sinks<IVsDebuggerEvents>();
 
         public Debugger(Ide ide)
         {
@@ -32,14 +30,12 @@ namespace IdeStandIn
 
         public int AdviseDebuggerEvents(IVsDebuggerEvents pSink, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pSink;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pSink, out pdwCookie);
         }
 
         public int UnadviseDebuggerEvents(uint dwCookie)
         {
-            return _sinks.Remove(dwCookie) ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
+            return _sinks.Unadvise(dwCookie);
         }
 
         /// <summary>Reads the targets back from the caller's memory and prints each; it launches none.</summary>

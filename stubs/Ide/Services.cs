@@ -121,10 +121,9 @@ namespace IdeStandIn
 
     public class MonitorSelection : IVsMonitorSelection
     {
-        readonly Dictionary<uint, IVsSelectionEvents> _sinks = new Dictionary<uint, IVsSelectionEvents>();
+        readonly Sinks<IVsSelectionEvents> _sinks = new Sinks<IVsSelectionEvents>();
         readonly List<Guid> _contexts = new List<Guid>();
         readonly HashSet<uint> _activeContexts = new HashSet<uint>();
-        uint _nextCookie = 1;
 
         public IVsHierarchy SelectedHierarchy { get; private set; }
         public uint SelectedItem { get; private set; }
@@ -137,7 +136,7 @@ namespace IdeStandIn
             uint oldItem = SelectedItem;
             SelectedHierarchy = hierarchy;
             SelectedItem = itemid;
-            foreach (var sink in _sinks.Values.ToList())
+            foreach (var sink in _sinks.Listeners)
                 sink.OnSelectionChanged(oldHierarchy, oldItem, null, null, hierarchy, itemid, null, null);
         }
 
@@ -149,15 +148,12 @@ namespace IdeStandIn
 
         public int AdviseSelectionEvents(IVsSelectionEvents pSink, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pSink;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pSink, out pdwCookie);
         }
 
         public int UnadviseSelectionEvents(uint dwCookie)
         {
-            _sinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return _sinks.Unadvise(dwCookie);
         }
 
         public int GetCmdUIContextCookie(ref Guid rguidCmdUI, out uint pdwCmdUICookie)
@@ -202,7 +198,7 @@ namespace IdeStandIn
             public uint ItemId;
         }
 
-        readonly Dictionary<uint, IVsRunningDocTableEvents> _sinks = new Dictionary<uint, IVsRunningDocTableEvents>();
+        readonly Sinks<IVsRunningDocTableEvents> _sinks = new Sinks<IVsRunningDocTableEvents>();
         readonly List<Document> _documents = new List<Document>();
         uint _nextCookie = 1;
 
@@ -216,7 +212,7 @@ namespace IdeStandIn
             {
                 document = new Document { Cookie = _nextCookie++, Moniker = moniker, Hierarchy = hierarchy, ItemId = itemid };
                 _documents.Add(document);
-                foreach (var sink in _sinks.Values.ToList())
+                foreach (var sink in _sinks.Listeners)
                     sink.OnAfterFirstDocumentLock(document.Cookie, 0, 1, 0);
             }
             return document.Cookie;
@@ -224,15 +220,12 @@ namespace IdeStandIn
 
         public int AdviseRunningDocTableEvents(IVsRunningDocTableEvents pSink, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pSink;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pSink, out pdwCookie);
         }
 
         public int UnadviseRunningDocTableEvents(uint dwCookie)
         {
-            _sinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return _sinks.Unadvise(dwCookie);
         }
 
         public int GetRunningDocumentsEnum(out IEnumRunningDocuments ppenum)
@@ -266,23 +259,9 @@ namespace IdeStandIn
             return document == null ? VSConstants.S_FALSE : VSConstants.S_OK;
         }
 
-        class CookieEnum : IEnumRunningDocuments
+        class CookieEnum : ListEnum<uint>, IEnumRunningDocuments
         {
-            readonly List<uint> _cookies;
-            int _next;
-
-            public CookieEnum(List<uint> cookies)
-            {
-                _cookies = cookies;
-            }
-
-            public int Next(uint celt, uint[] rgelt, out uint pceltFetched)
-            {
-                pceltFetched = 0;
-                while (pceltFetched < celt && _next < _cookies.Count)
-                    rgelt[pceltFetched++] = _cookies[_next++];
-                return pceltFetched == celt ? VSConstants.S_OK : VSConstants.S_FALSE;
-            }
+            public CookieEnum(List<uint> cookies) : base(cookies) { }
         }
     }
 
@@ -290,27 +269,23 @@ namespace IdeStandIn
     public partial class SolutionBuildManager : IVsSolutionBuildManager
     {
         readonly Ide _ide;
-        readonly Dictionary<uint, IVsUpdateSolutionEvents> _sinks = new Dictionary<uint, IVsUpdateSolutionEvents>();
-        uint _nextCookie = 1;
+        readonly Sinks<IVsUpdateSolutionEvents> _sinks = new Sinks<IVsUpdateSolutionEvents>();
 
         public SolutionBuildManager(Ide ide)
         {
             _ide = ide;
         }
 
-        public IEnumerable<IVsUpdateSolutionEvents> Listeners { get { return _sinks.Values.ToList(); } }
+        public IEnumerable<IVsUpdateSolutionEvents> Listeners { get { return _sinks.Listeners; } }
 
         public int AdviseUpdateSolutionEvents(IVsUpdateSolutionEvents pIVsUpdateSolutionEvents, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pIVsUpdateSolutionEvents;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pIVsUpdateSolutionEvents, out pdwCookie);
         }
 
         public int UnadviseUpdateSolutionEvents(uint dwCookie)
         {
-            _sinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return _sinks.Unadvise(dwCookie);
         }
 
         /// <summary>The project's active configuration.</summary>
@@ -335,25 +310,21 @@ namespace IdeStandIn
     /// <summary>The project documents tracker: projects tell it what they add, and it tells the listeners.</summary>
     public class TrackProjectDocuments : IVsTrackProjectDocuments2, IVsTrackProjectDocuments3
     {
-        readonly Dictionary<uint, IVsTrackProjectDocumentsEvents2> _sinks = new Dictionary<uint, IVsTrackProjectDocumentsEvents2>();
-        uint _nextCookie = 1;
+        readonly Sinks<IVsTrackProjectDocumentsEvents2> _sinks = new Sinks<IVsTrackProjectDocumentsEvents2>();
 
         public int AdviseTrackProjectDocumentsEvents(IVsTrackProjectDocumentsEvents2 pEventSink, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pEventSink;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pEventSink, out pdwCookie);
         }
 
         public int UnadviseTrackProjectDocumentsEvents(uint dwCookie)
         {
-            _sinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return _sinks.Unadvise(dwCookie);
         }
 
         public int OnAfterAddFilesEx(IVsProject pProject, int cFiles, string[] rgpszMkDocuments, VSADDFILEFLAGS[] rgFlags)
         {
-            foreach (var sink in _sinks.Values.ToList())
+            foreach (var sink in _sinks.Listeners)
                 sink.OnAfterAddFilesEx(1, cFiles, new[] { pProject }, new[] { 0 }, rgpszMkDocuments, rgFlags);
             return VSConstants.S_OK;
         }

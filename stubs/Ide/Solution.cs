@@ -14,9 +14,8 @@ namespace IdeStandIn
     {
         readonly Ide _ide;
         readonly List<KeyValuePair<IVsHierarchy, BaseProject>> _projects = new List<KeyValuePair<IVsHierarchy, BaseProject>>();
-        readonly Dictionary<uint, IVsSolutionEvents> _sinks = new Dictionary<uint, IVsSolutionEvents>();
+        readonly Sinks<IVsSolutionEvents> _sinks = new Sinks<IVsSolutionEvents>();
         readonly Dictionary<int, Tuple<string, string, IExtenderProvider>> _extenders = new Dictionary<int, Tuple<string, string, IExtenderProvider>>();
-        uint _nextCookie = 1;
         int _nextExtenderCookie = 1;
 
         public Solution(Ide ide)
@@ -35,7 +34,7 @@ namespace IdeStandIn
         public void Add(IVsHierarchy project, BaseProject baseProject)
         {
             _projects.Add(new KeyValuePair<IVsHierarchy, BaseProject>(project, baseProject));
-            foreach (var sink in _sinks.Values.ToList())
+            foreach (var sink in _sinks.Listeners)
                 sink.OnAfterOpenProject(project, 1);
         }
 
@@ -125,34 +124,17 @@ namespace IdeStandIn
 
         public int AdviseSolutionEvents(IVsSolutionEvents pSink, out uint pdwCookie)
         {
-            pdwCookie = _nextCookie++;
-            _sinks[pdwCookie] = pSink;
-            return VSConstants.S_OK;
+            return _sinks.Advise(pSink, out pdwCookie);
         }
 
         public int UnadviseSolutionEvents(uint dwCookie)
         {
-            _sinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return _sinks.Unadvise(dwCookie);
         }
 
-        class HierarchyEnum : IEnumHierarchies
+        class HierarchyEnum : ListEnum<IVsHierarchy>, IEnumHierarchies
         {
-            readonly List<IVsHierarchy> _items;
-            int _next;
-
-            public HierarchyEnum(List<IVsHierarchy> items)
-            {
-                _items = items;
-            }
-
-            public int Next(uint celt, IVsHierarchy[] rgelt, out uint pceltFetched)
-            {
-                pceltFetched = 0;
-                while (pceltFetched < celt && _next < _items.Count)
-                    rgelt[pceltFetched++] = _items[_next++];
-                return pceltFetched == celt ? VSConstants.S_OK : VSConstants.S_FALSE;
-            }
+            public HierarchyEnum(List<IVsHierarchy> items) : base(items) { }
         }
 
         #endregion
