@@ -51,21 +51,21 @@ namespace Tests
         [Fact]
         public void DebugSettingsSavedToTheUserFileLoadBack()
         {
-            string file;
-            using (var ide = new TestIde())
+            using (var first = new TestIde())
             {
-                file = ide.WriteProject();
-                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(file));
+                string file = first.WriteProject();
+                var extender = (SLProjectExtender)first.Ide.ProjectExtender(first.Ide.OpenProject(file));
                 extender.StartPageUrl = "Start.html";
                 extender.StartCmdLineArguments = "-x";
-                ide.Ide.Solution.SaveSolutionElement(0, null, 0);
+                first.Ide.Solution.SaveSolutionElement(0, null, 0);
                 Assert.True(File.Exists(file + ".user"));
-            }
-            using (var ide = new TestIde())
-            {
-                var extender = (SLProjectExtender)ide.Ide.ProjectExtender(ide.Ide.OpenProject(file));
-                Assert.Equal("Start.html", extender.StartPageUrl);
-                Assert.Equal("-x", extender.StartCmdLineArguments);
+                first.Ide.Close();
+                using (var second = new TestIde())
+                {
+                    extender = (SLProjectExtender)second.Ide.ProjectExtender(second.Ide.OpenProject(file));
+                    Assert.Equal("Start.html", extender.StartPageUrl);
+                    Assert.Equal("-x", extender.StartCmdLineArguments);
+                }
             }
         }
 

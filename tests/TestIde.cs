@@ -18,7 +18,8 @@ namespace Tests
         public TestIde(bool runtime = true)
         {
             Directory.CreateDirectory(Folder);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
+            // Mono takes the registry's folder once per process: the tests share one, and each seeds its keys.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "sl-tests-registry"));
             Ide = new Ide { Log = new StringWriter() };
             RuntimeInstall.Register(Path.Combine(Folder, "install"), runtime);
             Ide.RegisterPackage(typeof(SLPackage));
@@ -66,6 +67,7 @@ namespace Tests
         public void Dispose()
         {
             Ide.Close();
+            Directory.Delete(Folder, true);
         }
     }
 }

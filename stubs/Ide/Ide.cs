@@ -256,8 +256,7 @@ namespace IdeStandIn
         /// <summary>Closes the solution's projects and disposes the packages, as the IDE does when it exits.</summary>
         public void Close()
         {
-            foreach (var project in Solution.Projects.ToList())
-                project.Close();
+            Solution.CloseAll();
             foreach (var package in _packages.Values)
                 package.Dispose();
             _packages.Clear();

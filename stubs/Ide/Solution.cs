@@ -38,6 +38,14 @@ namespace IdeStandIn
                 sink.OnAfterOpenProject(project, 1);
         }
 
+        /// <summary>Closes every project, as the IDE does when the solution closes.</summary>
+        public void CloseAll()
+        {
+            foreach (var project in _projects.ToList())
+                project.Key.Close();
+            _projects.Clear();
+        }
+
         public BaseProject BaseOf(IVsHierarchy project)
         {
             return _projects.FirstOrDefault(p => ReferenceEquals(p.Key, project) || ReferenceEquals(p.Value, project)).Value;
