@@ -32,7 +32,7 @@ namespace IdeStandIn
             get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates"); }
         }
 
-        /// <summary>The web tools' setup: the web application project as a host of applications, and an open-document service when none is served.</summary>
+        /// <summary>The web tools' setup: the web application project as a host of applications.</summary>
         public static void Install(Ide ide)
         {
             using (var key = Registry.LocalMachine.CreateSubKey(Ide.RegistryRoot + @"\SilverlightProjects\SupportedWebProjects\WebApplicationProject"))
