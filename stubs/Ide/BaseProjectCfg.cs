@@ -53,9 +53,6 @@ namespace IdeStandIn
         {
             return _sinks.Unadvise(dwCookie);
         }
-
-        /// <summary>The sinks that AdviseCfgProviderEvents registered (for the IDE's configuration changes).</summary>
-        public IEnumerable<IVsCfgProviderEvents> EventSinks { get { return _sinks.Listeners; } }
     }
 
     public partial class BaseProjectCfg : IVsProjectCfg2

@@ -82,13 +82,6 @@ namespace IdeStandIn
             element.Value = value ?? "";
         }
 
-        public bool RemoveProperty(string name, string config, bool user)
-        {
-            var elements = PropertyElements(name, config, user).ToList();
-            elements.ForEach(e => e.Remove());
-            return elements.Count > 0;
-        }
-
         XElement PropertyGroup(string config, bool user)
         {
             var root = Doc(user).Root;

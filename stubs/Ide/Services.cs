@@ -79,12 +79,8 @@ namespace IdeStandIn
 
     public class UIShell : IVsUIShell, IVsUIShell2
     {
-        /// <summary>How many modal dialogs are open (EnableModeless(0) while one shows).</summary>
-        public int ModalDepth { get; private set; }
-
         public int EnableModeless(int fEnable)
         {
-            ModalDepth += fEnable == 0 ? 1 : -1;
             return VSConstants.S_OK;
         }
 
@@ -123,7 +119,6 @@ namespace IdeStandIn
     {
         readonly Sinks<IVsSelectionEvents> _sinks = new Sinks<IVsSelectionEvents>();
         readonly List<Guid> _contexts = new List<Guid>();
-        readonly HashSet<uint> _activeContexts = new HashSet<uint>();
 
         public IVsHierarchy SelectedHierarchy { get; private set; }
         public uint SelectedItem { get; private set; }
@@ -138,12 +133,6 @@ namespace IdeStandIn
             SelectedItem = itemid;
             foreach (var sink in _sinks.Listeners)
                 sink.OnSelectionChanged(oldHierarchy, oldItem, null, null, hierarchy, itemid, null, null);
-        }
-
-        public bool IsContextActive(Guid context)
-        {
-            int index = _contexts.IndexOf(context);
-            return index >= 0 && _activeContexts.Contains((uint)index + 1);
         }
 
         public int AdviseSelectionEvents(IVsSelectionEvents pSink, out uint pdwCookie)
@@ -166,7 +155,6 @@ namespace IdeStandIn
 
         public int SetCmdUIContext(uint dwCmdUICookie, int fActive)
         {
-            if (fActive != 0) _activeContexts.Add(dwCmdUICookie); else _activeContexts.Remove(dwCmdUICookie);
             return VSConstants.S_OK;
         }
 
@@ -201,8 +189,6 @@ namespace IdeStandIn
         readonly Sinks<IVsRunningDocTableEvents> _sinks = new Sinks<IVsRunningDocTableEvents>();
         readonly List<Document> _documents = new List<Document>();
         uint _nextCookie = 1;
-
-        public IEnumerable<Document> Documents { get { return _documents; } }
 
         /// <summary>Registers an opened document (once) and returns its cookie.</summary>
         public uint Register(string moniker, IVsHierarchy hierarchy, uint itemid)
