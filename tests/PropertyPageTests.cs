@@ -40,12 +40,26 @@ namespace Tests
         }
 
         [Fact]
-        public void PasswordDialogsRefuseEmptyShortAndMismatchedPasswords()
+        public void SigningPageRecordsANewKeyAndItsPasswordDialogsRefuseEmptyShortAndMismatchedPasswords()
         {
             using (var ide = new TestIde())
             {
-                string keyFile = Path.Combine(ide.Folder, "Key.pfx");
-                Assert.Equal(VSConstants.S_OK, new StrongNameKeys().CreateKeyFile(keyFile, "secret1"));
+                // The user presses New on the signing page, types the password twice, and closes the page with OK.
+                string file = ide.WriteProject();
+                var project = ide.Ide.OpenProject(file);
+                Environment.SetEnvironmentVariable("IDESTANDIN_FIELDS", "_newKeyButton=click;PassTextBox=secret1;ConfirmTextBox=secret1");
+                try
+                {
+                    Assert.True(ide.Ide.ShowPropertyPage(project, "Signing"));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("IDESTANDIN_FIELDS", null);
+                }
+                string text = File.ReadAllText(file);
+                Assert.Contains("<AssemblyOriginatorKeyFile>App.pfx</AssemblyOriginatorKeyFile>", text);
+                Assert.Contains("<SignAssembly>true</SignAssembly>", text);
+                string keyFile = Path.Combine(Path.GetDirectoryName(file), "App.pfx");
                 Func<ChangePasswordDialog> change = () => new ChangePasswordDialog(keyFile, SLPackage.Package);
                 Func<PfxPasswordDialog> pfx = () => new PfxPasswordDialog("New key", null, true);
 

@@ -1,7 +1,7 @@
 // The IDE stand-in's own part: the project properties window. It lists the project's property pages by the class
 // IDs that the project names (VSHPROPID_PropertyPagesCLSIDList), creates the page by its class ID from the loaded
 // packages, hands it the project's browse object with the packages' extenders merged in, shows it in a frame and
-// applies it on OK, then saves the project.
+// applies it on OK when it is dirty; OK saves the project in any case, as the IDE saves a project that a page changed.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -31,11 +31,14 @@ namespace IdeStandIn
                 frame.Controls.AddRange(new Control[] { control, ok, cancel });
                 frame.AcceptButton = ok;
                 frame.CancelButton = cancel;
-                if (frame.ShowDialog() == DialogResult.OK && page.IsPageDirty())
+                if (frame.ShowDialog() == DialogResult.OK)
                 {
-                    page.Apply();
+                    if (page.IsPageDirty())
+                    {
+                        page.Apply();
+                        Print("applied the {0} page", page.PageTitle);
+                    }
                     Solution.SaveSolutionElement(0, project, 0);
-                    Print("applied the {0} page", page.PageTitle);
                 }
                 page.Deactivate();
             }
