@@ -6,7 +6,7 @@ namespace Microsoft.VisualStudio.Silverlight
 {
     /// <summary>
     /// HRESULT values, well-known ids and the Windows functions that the package calls. The
-    /// P/Invokes exist only on Windows; elsewhere a call throws DllNotFoundException.
+    /// P/Invokes go to Windows libraries; where one is missing, a call throws DllNotFoundException.
     /// </summary>
     internal static class NativeMethods
     {

@@ -85,7 +85,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OutOfBrowserNeedsTheSettingAndThenMeetsTheWindowsOnlyLauncherLookup()
+        public void OutOfBrowserNeedsTheSettingAndThenLaunchesTheRuntimesLauncher()
         {
             using (var ide = new TestIde())
             {
@@ -94,11 +94,13 @@ namespace Tests
                 Assert.False(ide.Ide.StartDebugging(false));
                 Assert.Contains(SR.GetString(SR.Project_AppNotConfiguredForOOB, "App"), ide.Printed);
 
-                // The launcher is looked up in the Program Files folder that shell32 names: not here.
+                // No launcher in the Program Files folder that the shell names: the runtime's own is taken.
                 extender.EnableOutOfBrowser = true;
-                Assert.False(ide.Ide.StartDebugging(false));
-                Assert.Contains("shell32", ide.Printed);
-                Assert.DoesNotContain("debugger:", ide.Printed);
+                extender.OutOfBrowserProjectToDebug = "App";
+                Assert.True(ide.Ide.StartDebugging(false));
+                string launcher = Path.Combine(ide.Folder, "install", "Runtime", "sllauncher.exe");
+                Assert.Contains("debugger: debug DLO_CreateProcess " + launcher, ide.Printed);
+                Assert.Contains("/origin:\"file:///" + Path.Combine(ide.Folder, "App", "Bin", "Debug", "App.xap") + "\" debug", ide.Printed);
             }
         }
 

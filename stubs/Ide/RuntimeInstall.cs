@@ -1,7 +1,8 @@
 // Stand-in for the SL runtime and SDK setup, which are installed outside this project: it registers a
 // stand-in install on this machine (the registry keys that the package reads, pointing at a folder that it
 // creates with the SDK's Silverlight.js, reference assemblies folder and client libraries folder, whose
-// System.Xml.Linq.dll is an empty placeholder) and the IDE's designer host for the
+// System.Xml.Linq.dll is an empty placeholder), the runtime's folder with its out-of-browser launcher
+// sllauncher.exe (an empty placeholder: the debugger stand-in launches nothing) and the IDE's designer host for the
 // version. With runtime false it removes the runtime's keys, as on a machine without the runtime.
 using System.IO;
 using Microsoft.Win32;
@@ -34,6 +35,7 @@ namespace IdeStandIn
             {
                 string installed = Path.Combine(folder, "Runtime");
                 Directory.CreateDirectory(installed);
+                File.WriteAllText(Path.Combine(installed, "sllauncher.exe"), "");
                 using (var key = Registry.LocalMachine.CreateSubKey(RuntimeKey))
                 {
                     key.SetValue("Version", "5.1.50918.0");
