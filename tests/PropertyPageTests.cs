@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using IdeStandIn;
-using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Editors.PropertyPages;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Silverlight;
