@@ -6,6 +6,7 @@ using IdeStandIn;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Silverlight;
 using Microsoft.Win32;
 using Xunit;
 
@@ -183,6 +184,42 @@ namespace Tests
                 data.GetData(format, medium);
                 Assert.Equal("file:///" + Path.Combine(Path.GetDirectoryName(file), "App.xaml"), Marshal.PtrToStringUni(medium[0].unionmember));
                 Marshal.FreeHGlobal(medium[0].unionmember);
+            }
+        }
+
+        // The base project's icon list holds three images (project, folder, file: indexes 0, 1, 2).
+        const int BaseIcons = 3;
+
+        [Fact]
+        public void TheTreeShowsTheRootIconThenThePackagesFileTypeIconsAfterTheBaseImages()
+        {
+            using (var ide = new TestIde())
+            {
+                string file = ide.WriteProject(items: "<Page Include=\"Board.xaml\" /><Compile Include=\"Scoring.cs\" /><None Include=\"ServiceReferences.ClientConfig\" />");
+                ide.Ide.PrintTree(ide.Ide.OpenProject(file));
+
+                string tree = ide.Printed.Replace("\r", "");
+                Assert.Contains("App icon " + BaseIcons + "\n", tree);
+                Assert.Contains("Board.xaml [Page] icon 2\n", tree);
+                Assert.Contains("Scoring.cs [Compile] icon 2\n", tree);
+                Assert.Contains("ServiceReferences.ClientConfig [None] icon " + (BaseIcons + 1 + (int)ImageListIndex.ConfigurationFile) + "\n", tree);
+            }
+        }
+
+        [Fact]
+        public void WithoutARootIconTheBaseDrawsTheRootAndThePackagesIconsFollowTheBaseImages()
+        {
+            using (var ide = new TestIde())
+            {
+                // The language names no root icon (the next TestIde registers it again).
+                using (var key = Registry.LocalMachine.OpenSubKey(Ide.RegistryRoot + @"\Projects\{66E200F7-60E8-4616-90F5-E52B2F2F8298}\SilverlightProperties", true))
+                    key.DeleteValue("RootIcon");
+                string file = ide.WriteProject(items: "<Content Include=\"Game.XAP\" />");
+                ide.Ide.PrintTree(ide.Ide.OpenProject(file));
+
+                string tree = ide.Printed.Replace("\r", "");
+                Assert.Contains("App icon 0\n", tree);
+                Assert.Contains("Game.XAP [Content] icon " + (BaseIcons + (int)ImageListIndex.XapFile) + "\n", tree);
             }
         }
     }

@@ -476,6 +476,30 @@ namespace IdeStandIn
 
         static object Id(uint itemid) { return unchecked((int)itemid); }
 
+        // The images of the project's icon list (a native image list, comctl32 stand-in), in this order; the IDE's
+        // art is not here, so they are blank placeholders.
+        const int ProjectIcon = 0, FolderIcon = 1, FileIcon = 2, IconCount = 3;
+        static IntPtr _icons;
+
+        [DllImport("comctl32.dll")]
+        static extern IntPtr ImageList_Create(int cx, int cy, uint flags, int cInitial, int cGrow);
+
+        [DllImport("comctl32.dll")]
+        static extern bool ImageList_SetImageCount(IntPtr himl, uint uNewCount);
+
+        static IntPtr Icons
+        {
+            get
+            {
+                if (_icons == IntPtr.Zero)
+                {
+                    _icons = ImageList_Create(16, 16, 0x18 /* ILC_COLOR24 */, IconCount, 0);
+                    ImageList_SetImageCount(_icons, IconCount);
+                }
+                return _icons;
+            }
+        }
+
         static BaseProjectNode Sibling(BaseProjectNode node)
         {
             if (node.Parent == null)
@@ -515,6 +539,11 @@ namespace IdeStandIn
                     pvar = root ? (object)Dte.ProjectProperties : Dte.ItemOf(node).Properties; break;
                 case (int)__VSHPROPID.VSHPROPID_IsNonMemberItem:
                     pvar = false; break;
+                case (int)__VSHPROPID.VSHPROPID_IconImgList:
+                    if (!root) return VSConstants.E_NOTIMPL;
+                    pvar = Icons.ToInt64(); break;
+                case (int)__VSHPROPID.VSHPROPID_IconIndex:
+                    pvar = root ? ProjectIcon : node.IsFolder ? FolderIcon : FileIcon; break;
                 case (int)__VSHPROPID.VSHPROPID_ItemSubType:
                     if (node.Element == null) return VSConstants.E_NOTIMPL;
                     pvar = File.GetMetadata(node.Element, "SubType") ?? ""; break;

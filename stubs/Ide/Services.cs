@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.Win32;
@@ -28,6 +29,7 @@ namespace IdeStandIn
             ide.AddService(new UIHostLocale(), typeof(IUIHostLocale), typeof(IUIHostLocale2));
             ide.AddService(new LocalRegistry(), typeof(ILocalRegistry), typeof(ILocalRegistry2));
             ide.AddService(new StrongNameKeys(), typeof(SVsStrongNameKeys), typeof(IVsStrongNameKeys));
+            ide.AddService(new ResourceManager(), typeof(SVsResourceManager), typeof(IVsResourceManager));
             ide.AddService(new Debugger(ide), typeof(IVsDebugger), typeof(IVsDebugger2));
             ide.AddService(new OpenDocument(ide), typeof(IVsUIShellOpenDocument));
             ide.AddComService(WebBrowserService.IID, new WebBrowserService(ide));
@@ -69,11 +71,19 @@ namespace IdeStandIn
             return _ide.FindPackage(guidPackage) == null ? VSConstants.E_FAIL : VSConstants.S_OK;
         }
 
-        /// <summary>The stand-in has no native UI libraries.</summary>
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        static extern IntPtr IdeStandInLoadUILibrary(string folder);
+
+        /// <summary>
+        /// A loaded package's UI library (its native resources): the folder of its assembly, where its bitmaps lie
+        /// (the user32 stand-in loads them from there); a package without bitmaps there has none.
+        /// </summary>
         public int LoadUILibrary(ref Guid guidPackage, uint dwExFlags, out IntPtr phinstOut)
         {
-            phinstOut = IntPtr.Zero;
-            return VSConstants.E_FAIL;
+            var package = _ide.FindPackage(guidPackage);
+            string folder = package == null ? null : Path.GetDirectoryName(package.GetType().Assembly.Location);
+            phinstOut = folder != null && Directory.EnumerateFiles(folder, "*.bmp").Any() ? IdeStandInLoadUILibrary(folder) : IntPtr.Zero;
+            return phinstOut == IntPtr.Zero ? VSConstants.E_FAIL : VSConstants.S_OK;
         }
     }
 
@@ -372,6 +382,38 @@ namespace IdeStandIn
         {
             pbstrRoot = Ide.RegistryRoot;
             return VSConstants.S_OK;
+        }
+    }
+
+    /// <summary>
+    /// The resources of the language packages (C#, VB): a project type registered under Projects\{...} names its
+    /// package (Package) and the resource of its root icon (RootIcon, among its SilverlightProperties). The IDE's art
+    /// is not here, so the icon is a blank placeholder of the size asked; any other package or resource is not found.
+    /// </summary>
+    public class ResourceManager : IVsResourceManager
+    {
+        public int LoadResourceIcon(ref Guid guidPackage, uint culture, string pszResourceName, int cx, int cy, out IntPtr hicon)
+        {
+            hicon = IntPtr.Zero;
+            using (var projects = Registry.LocalMachine.OpenSubKey(Ide.RegistryRoot + @"\Projects"))
+            {
+                foreach (string type in projects == null ? new string[0] : projects.GetSubKeyNames())
+                {
+                    using (var key = projects.OpenSubKey(type))
+                    using (var properties = key.OpenSubKey("SilverlightProperties"))
+                    {
+                        Guid package;
+                        if (properties != null && Guid.TryParse(key.GetValue("Package") as string, out package) && package == guidPackage &&
+                            pszResourceName == properties.GetValue("RootIcon") as string)
+                        {
+                            using (var blank = new System.Drawing.Bitmap(cx, cy))
+                                hicon = blank.GetHicon();
+                            return VSConstants.S_OK;
+                        }
+                    }
+                }
+            }
+            return VSConstants.E_FAIL;
         }
     }
 }

@@ -77,9 +77,14 @@ namespace IdeStandIn
             return ErrorHandler.Succeeded(project.ParseCanonicalName(full, out itemid)) ? itemid : VSConstants.VSITEMID_NIL;
         }
 
-        /// <summary>Prints the project's tree as Solution Explorer shows it, with each file's build action and custom tool.</summary>
+        /// <summary>
+        /// Prints the project's tree as Solution Explorer shows it, with each file's build action and custom tool, and
+        /// each node's icon: its index (VSHPROPID_IconIndex) in the project's icon list, which it asks for first.
+        /// </summary>
         public void PrintTree(IVsHierarchy project)
         {
+            object icons;
+            project.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_IconImgList, out icons);
             PrintTree(project, VSConstants.VSITEMID_ROOT, 0);
         }
 
@@ -97,6 +102,9 @@ namespace IdeStandIn
                 string tool = (string)item.Properties.Item("CustomTool").Value;
                 details = " [" + item.Properties.Item("ItemType").Value + (string.IsNullOrEmpty(tool) ? "" : ", " + tool) + "]";
             }
+            object icon;
+            if (ErrorHandler.Succeeded(project.GetProperty(itemid, (int)__VSHPROPID.VSHPROPID_IconIndex, out icon)))
+                details += " icon " + icon;
             Print("{0}{1}{2}", new string(' ', 2 * depth), name, details);
             project.GetProperty(itemid, (int)__VSHPROPID.VSHPROPID_FirstChild, out child);
             for (uint id = ItemId(child); id != VSConstants.VSITEMID_NIL; id = ItemId(child))
