@@ -7,18 +7,12 @@
 
 typedef struct
 {
-    int32_t cx, cy, count;
+    int32_t count;
 } ImageList;
 
 ImageList *ImageList_Create(int32_t cx, int32_t cy, uint32_t flags, int32_t cInitial, int32_t cGrow)
 {
-    ImageList *list = calloc(1, sizeof(ImageList));
-    if (list != NULL)
-    {
-        list->cx = cx;
-        list->cy = cy;
-    }
-    return list;
+    return calloc(1, sizeof(ImageList));
 }
 
 int32_t ImageList_SetImageCount(ImageList *himl, uint32_t uNewCount)
