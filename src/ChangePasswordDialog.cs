@@ -97,8 +97,6 @@ namespace Microsoft.VisualStudio.Silverlight
 				}
 
 				string oldPassword = null;
-				// With an empty old password the key service is never called and the dialog still
-				// returns OK.
 				if (OldPasswordTextBox.Text.Length != 0)
 				{
 					oldPassword = OldPasswordTextBox.Text;
@@ -126,6 +124,16 @@ namespace Microsoft.VisualStudio.Silverlight
 						OldPasswordTextBox.Focus();
 						return;
 					}
+				}
+				else
+				{
+					await SLUtil.ShowMessageBoxAsync(SR.GetString(SR.PPG_Signing_OldPassEmpty));
+
+					OldPasswordTextBox.Clear();
+					NewPasswordTextBox.Clear();
+					RetypeTextBox.Clear();
+					OldPasswordTextBox.Focus();
+					return;
 				}
 
 				DialogResult = DialogResult.OK;

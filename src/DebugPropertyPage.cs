@@ -65,7 +65,7 @@ namespace Microsoft.VisualStudio.Silverlight
 
         ~DebugPropertyPage()
         {
-            Dispose();
+            Dispose(false);
         }
         #region Generated Windows Form Designer support code
 

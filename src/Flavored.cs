@@ -525,8 +525,11 @@ namespace Microsoft.VisualStudio.Silverlight
 
         ~SLProjectExtenderBase()
         {
-            ThreadHelper.ThrowIfNotOnUIThread(nameof(Finalize));
-            Dispose();
+            ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
+            {
+                await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                Dispose();
+            });
         }
 
         /// <summary>

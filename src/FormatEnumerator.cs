@@ -4,7 +4,7 @@ using System;
 
     /// <summary>
     /// COM enumerator over a FormatList. It reads the shared list directly, so later changes to
-    /// that list show through. A clone shares the list but starts again at position 0.
+    /// that list show through. A clone shares the list and starts at the same position.
     /// </summary>
     internal class FormatEnumerator : IEnumFORMATETC {
         private readonly FormatList _formats;
@@ -51,7 +51,7 @@ using System;
         }
 
         void IEnumFORMATETC.Clone(out IEnumFORMATETC ppenum) {
-            ppenum = new FormatEnumerator(this._formats);
+            ppenum = new FormatEnumerator(this._formats) { _current = this._current };
         }
     }
 

@@ -102,7 +102,7 @@ namespace Microsoft.VisualStudio.Silverlight
 
         ~OutOfBrowserSettingsDlg()
         {
-            this.Dispose();
+            this.Dispose(false);
         }
 
         private void OutOfBrowserSettingsDlg_Load(object sender, System.EventArgs e)

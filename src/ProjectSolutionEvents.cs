@@ -29,13 +29,14 @@ namespace Microsoft.VisualStudio.Silverlight
         }
 
         /// <summary>
-        /// Throws if the finalizer thread is not the UI thread, so callers should Dispose
-        /// explicitly.
+        /// The finalizer thread is not the UI thread, so Dispose is handed to the UI thread.
         /// </summary>
         ~ProjectSolutionEvents()
         {
-            ThreadHelper.ThrowIfNotOnUIThread("Finalize");
-            Dispose();
+            ThreadHelper.JoinableTaskFactory.RunAsync(async () => {
+                await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                Dispose();
+            });
         }
 
         #region IDisposable Members

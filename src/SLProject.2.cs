@@ -350,11 +350,13 @@ namespace Microsoft.VisualStudio.Silverlight
 
         ~SLProject()
         {
-            // The finalizer runs on the GC thread, so this check throws there and Dispose is never
-            // reached from finalization. Cleanup therefore relies on Close or an explicit Dispose.
-            ThreadHelper.ThrowIfNotOnUIThread(); // currently runs on GC thread (not VS main thread).
-
-            Dispose();
+            // The finalizer runs on the GC thread, not the VS main thread, so Dispose is handed to
+            // the main thread.
+            ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
+            {
+                await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                Dispose();
+            });
         }
 
         public void Dispose()

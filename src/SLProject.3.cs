@@ -499,7 +499,8 @@ namespace Microsoft.VisualStudio.Silverlight
         protected async Task DeleteIntellisenseFilesAsync()
         {
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-            Directory.EnumerateFiles(IntermediatePath, "*.g.i" + await CodeFileExtensionAsync());
+            if (Directory.Exists(IntermediatePath))
+                Directory.EnumerateFiles(IntermediatePath, "*.g.i" + await CodeFileExtensionAsync());
             // Walks the whole hierarchy. Each .xaml file's intellisense file is looked up under
             // IntermediatePath with the same relative path.
             new VsHierarchyItem((IVsHierarchy)this).WalkDepthFirst(true, DoDeleteOfIntellisenseFile, null);

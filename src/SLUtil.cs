@@ -431,6 +431,8 @@ namespace Microsoft.VisualStudio.Silverlight
             }
             // Reached when the scope could not be opened, or when the reference list was null or
             // held a non-matching mscorlib.
+            if (pMDAssemblyImport == null && dispenser != null)
+                AssemblyMetadataHelper.ReleaseDispenser(dispenser);
             return false;
         }
 

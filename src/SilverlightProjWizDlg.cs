@@ -279,10 +279,9 @@ namespace Microsoft.VisualStudio.Silverlight
                     _targetVersionCombo.Items.Add(fxInfo);
                     if (fxInfo.SupportedByVs)
                     {
-                        // defaultIndex counts the supported entries among those added, minus one.
-                        // For example, if three versions are added and two are supported,
-                        // defaultIndex is 1. It stays -1 when none are supported.
-                        defaultIndex++;
+                        // defaultIndex is the index of the last supported entry added, the newest
+                        // supported version. It stays -1 when none are supported.
+                        defaultIndex = _targetVersionCombo.Items.Count - 1;
                     }
                 }
             }

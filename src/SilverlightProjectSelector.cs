@@ -294,7 +294,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 _targetVersionCombo.Items.Add(installedFramework);
                 if (installedFramework.SupportedByVs)
                 {
-                    indexToSelect++;
+                    indexToSelect = _targetVersionCombo.Items.Count - 1;
                 }
             }
             if (_targetVersionCombo.Items.Count > 0)
@@ -522,7 +522,7 @@ namespace Microsoft.VisualStudio.Silverlight
 
         private void UpdateRiaControl()
         {
-            if (_supportsLinkToServer && SLPackage.SLVersionSupportsFeature(SLFeature.RIAServices, ((SilverlightFrameworkInfo)_targetVersionCombo.SelectedItem).Version))
+            if (_supportsLinkToServer && _targetVersionCombo.SelectedItem != null && SLPackage.SLVersionSupportsFeature(SLFeature.RIAServices, ((SilverlightFrameworkInfo)_targetVersionCombo.SelectedItem).Version))
             {
                 _AspNetIntegrationCheckBox.Enabled = true;
                 _AspNetIntegrationCheckBox.Checked = false;

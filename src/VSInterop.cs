@@ -36,6 +36,16 @@ namespace Microsoft.VisualStudio.Silverlight
 
 
         /// <summary>
+        /// Member order defines the vtable slot order, so methods must not be reordered, inserted
+        /// or removed.
+        /// </summary>
+        [PreserveSig]
+        int GetTypeLibOfClsid(
+            [In] System.Guid clsid,
+            [Out] out ITypeLib pptLib);
+
+
+        /// <summary>
         /// The clsid is passed by reference here but by value in CreateInstance; the declarations
         /// must match the native vtable exactly.
         /// </summary>
@@ -46,16 +56,6 @@ namespace Microsoft.VisualStudio.Silverlight
             System.IntPtr lpReserved,
             ref System.Guid riid,
             out System.IntPtr ppvClassObject);
-
-
-        /// <summary>
-        /// Member order defines the vtable slot order, so methods must not be reordered, inserted
-        /// or removed.
-        /// </summary>
-        [PreserveSig]
-        int GetTypeLibOfClsid(
-            [In] System.Guid clsid,
-            [Out] out ITypeLib pptLib);
     }
 
     /// <summary>

@@ -71,6 +71,25 @@ namespace Microsoft.VisualStudio.Threading
             }
         }
 
+        /// <summary>
+        /// Starts the work without waiting for it (the IDE's returns a JoinableTask; nothing here awaits it). The work runs
+        /// on the calling thread up to its first await; what it does on the main thread waits in the main thread's queue.
+        /// </summary>
+        public Task RunAsync(Func<Task> asyncMethod)
+        {
+            var previous = SynchronizationContext.Current;
+            if (IsOnMainThread)
+                SynchronizationContext.SetSynchronizationContext(_syncContext);
+            try
+            {
+                return asyncMethod();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
         /// <summary>Resumes the awaiting method on the main thread; completes at once when already there.</summary>
         public MainThreadAwaitable SwitchToMainThreadAsync(CancellationToken cancellationToken = default(CancellationToken))
         {

@@ -70,6 +70,8 @@ namespace Tests
                 Assert.Contains(SR.GetString(SR.PPG_Signing_NewPassMismatch), ide.Printed);
                 Assert.Equal(DialogResult.Cancel, Show(change(), "OldPasswordTextBox", "wrong11", "NewPasswordTextBox", "secret2", "RetypeTextBox", "secret2"));
                 Assert.Contains(SR.GetString(SR.PPG_Signing_OldPassWrong), ide.Printed);
+                Assert.Equal(DialogResult.Cancel, Show(change(), "NewPasswordTextBox", "secret2", "RetypeTextBox", "secret2"));
+                Assert.Contains(SR.GetString(SR.PPG_Signing_OldPassEmpty), ide.Printed);
                 Assert.Equal(DialogResult.OK, Show(change(), "OldPasswordTextBox", "secret1", "NewPasswordTextBox", "secret2", "RetypeTextBox", "secret2"));
                 Assert.Equal(StrongNameKeys.InvalidPassword, new StrongNameKeys().ChangePassword(keyFile, "secret1", "secret3"));
 

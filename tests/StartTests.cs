@@ -1,6 +1,10 @@
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Silverlight;
 using Xunit;
@@ -45,6 +49,26 @@ namespace Tests
                 extender.XapFilename = "Other";
                 ide.Ide.Solution.SaveSolutionElement(0, hierarchy, 0);
                 Assert.Contains("<XapFilename>Other.xap</XapFilename>", File.ReadAllText(file));
+
+                // The IDE moves the project to version 3 before anything was built: there is no intermediate folder yet.
+                Assert.Equal(VSConstants.S_OK, hierarchy.SetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID4.VSHPROPID_TargetFrameworkMoniker, "Silverlight,Version=v3.0"));
+                ide.Ide.Solution.SaveSolutionElement(0, hierarchy, 0);
+                Assert.Contains("<TargetFrameworkVersion>v3.0</TargetFrameworkVersion>", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
+        public void AProjectItsExtenderAndItsSolutionEventsFinalizedOffTheUIThreadAreDisposedOnIt()
+        {
+            using (var ide = new TestIde())
+            {
+                var hierarchy = ide.Ide.OpenProject(ide.WriteProject());
+                var project = (SLProject)hierarchy;
+                // The garbage collector finalizes what nobody disposed on its own thread.
+                foreach (object collected in new[] { ide.Ide.ProjectExtender(hierarchy), new ProjectSolutionEvents(project), project })
+                    Task.Run(() => collected.GetType().GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(collected, null)).Wait();
+                ThreadHelper.JoinableTaskFactory.Run(async () => await Task.Yield());
+                Assert.DoesNotContain(project, SLProject.GetActiveProjects().Cast<object>());
             }
         }
 

@@ -8,6 +8,7 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Silverlight;
 using Microsoft.VisualStudio.Web.Silverlight;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -145,6 +146,38 @@ namespace Tests
                 bool picked;
                 ((IVsSilverlightProjectConsumer2)site).GetSilverlightOutputInfo(0, out url, out picked, out projref);
                 Assert.Equal("ClientBin/App.xap", url);
+            }
+        }
+
+        [Fact]
+        public void BothDialogsPreselectTheNewestVersionThatTheIdeSupports()
+        {
+            const string sdkRoot = @"SOFTWARE\Microsoft\Microsoft SDKs\Silverlight\";
+            using (var ide = new TestIde())
+            {
+                // SDK 5.1 beside the stand-in's 5.0, and the IDE's designer host for 5.1 only.
+                foreach (string key in new[] { "Install Path", "ReferenceAssemblies", @"AssemblyFoldersEx\Silverlight SDK Client Libraries" })
+                    using (var sdk = Registry.LocalMachine.OpenSubKey(sdkRoot + @"v5.0\" + key))
+                    using (var copy = Registry.LocalMachine.CreateSubKey(sdkRoot + @"v5.1\" + key))
+                        copy.SetValue("", sdk.GetValue(""));
+                Registry.LocalMachine.DeleteSubKeyTree(Ide.RegistryRoot + @"\DesignerPlatforms\Silverlight\v5.0");
+                using (var key = Registry.LocalMachine.CreateSubKey(Ide.RegistryRoot + @"\DesignerPlatforms\Silverlight\v5.1"))
+                    key.SetValue("SilverlightHost", "IDE stand-in designer host");
+                try
+                {
+                    using (var selector = new SilverlightProjectSelector("ClientBin", OpenWebProject(ide, "Site"), null, "C#", false))
+                    {
+                        Assert.Equal(DialogResult.OK, selector.ShowDialog());
+                        Assert.Equal("Silverlight,Version=v5.1", selector.TargetFrameworkMoniker);
+                    }
+                    ide.Ide.Solution.AddFromTemplate(ApplicationTemplate(), Path.Combine(ide.Folder, "Hello"), "Hello", true);
+                    Assert.Contains("<TargetFrameworkVersion>v5.1</TargetFrameworkVersion>", File.ReadAllText(Path.Combine(ide.Folder, "Hello", "Hello.csproj")));
+                }
+                finally
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(sdkRoot + "v5.1", false);
+                    Registry.LocalMachine.DeleteSubKeyTree(Ide.RegistryRoot + @"\DesignerPlatforms\Silverlight\v5.1", false);
+                }
             }
         }
 
