@@ -171,13 +171,13 @@ namespace Microsoft.VisualStudio.Silverlight
             {
                 try
                 {
-                    string factory = await _factory.GetLanguagePropertyStringAsync(BaseProjectFactoryGuid, "RootIcon");
-                    if (!string.IsNullOrEmpty(factory))
+                    string iconResourceId = await _factory.GetLanguagePropertyStringAsync(BaseProjectFactoryGuid, "RootIcon");
+                    if (!string.IsNullOrEmpty(iconResourceId))
                     {
                         var langPkg = await _factory.GetLanguagePackageGuidAsync(BaseProjectFactoryGuid);
                         if (langPkg != System.Guid.Empty)
                         {
-                            _rootIcon = await IconManager.GetIconFromResourceDllAsync(langPkg, factory);
+                            _rootIcon = await IconManager.GetIconFromResourceDllAsync(langPkg, iconResourceId);
                         }
                     }
                 }
@@ -238,7 +238,7 @@ namespace Microsoft.VisualStudio.Silverlight
         /// </summary>
         internal async Task<bool> IsStartupProjectAsync()
         {
-            VsHierarchyItem item = new VsHierarchyItem((IVsHierarchy)this);
+            VsHierarchyItem item = new VsHierarchyItem(this);
             return item == null ? false : await item.IsInStartupProjectAsync();
         }
 
@@ -793,11 +793,11 @@ namespace Microsoft.VisualStudio.Silverlight
 
             VSDOCUMENTPRIORITY[] priority = new VSDOCUMENTPRIORITY[1] { VSDOCUMENTPRIORITY.DP_CanAddAsExternal };
             int inProj;
-            uint iid;
-            if (_innerVsProject.IsDocumentInProject(ea.MkDocument, out inProj, priority, out iid) == VSConstants.S_OK && inProj != 0)
+            uint itemId;
+            if (_innerVsProject.IsDocumentInProject(ea.MkDocument, out inProj, priority, out itemId) == VSConstants.S_OK && inProj != 0)
             {
                 // Page file added; lets see if there's a flavored subitem codebehind for it
-                VsHierarchyItem item = new VsHierarchyItem(iid, _innerVsHierarchy);
+                VsHierarchyItem item = new VsHierarchyItem(itemId, _innerVsHierarchy);
                 // A file either owns code-behind (a page) or looks like code-behind. Each case is
                 // matched the other way round so the pair is nested whichever file arrives first.
                 if (CanHaveCodeBehind(ea.MkDocument))
@@ -910,23 +910,23 @@ namespace Microsoft.VisualStudio.Silverlight
                     if (projItem != null)
                     {
                         var p = projItem.Properties.Item("ItemType");
-                        string str = (string)p?.Value;
+                        string itemType = (string)p?.Value;
                         // A XAML item already marked Page, EmbeddedResource or
                         // ApplicationDefinition keeps its item type. Any other type is forced to
                         // Page.
-                        if (str != null &&
-                            str != "Page" &&
-                            str != "EmbeddedResource" &&
-                            str != "ApplicationDefinition")
+                        if (itemType != null &&
+                            itemType != "Page" &&
+                            itemType != "EmbeddedResource" &&
+                            itemType != "ApplicationDefinition")
                         {
                             p.Value = "Page";
-                            str = "Page";
+                            itemType = "Page";
                         }
-                        if (str != null)
+                        if (itemType != null)
                         {
                             // Only Page and ApplicationDefinition items get the MSBuild:Compile
                             // custom tool. EmbeddedResource items keep their tool setting.
-                            if (str == "Page" || str == "ApplicationDefinition")
+                            if (itemType == "Page" || itemType == "ApplicationDefinition")
                             {
                                 p = projItem.Properties.Item("CustomTool");
                                 if (p != null)

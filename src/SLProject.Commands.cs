@@ -67,7 +67,6 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
             }
             VsHierarchyItem vsItem = ((VsHierarchyItem)nodeList[0]);
 
-            uint item = vsItem.VsItemID;
             if (!vsItem.IsFile || !SupportsExpressionBlend(vsItem.Name))
             {
                 return;
@@ -127,7 +126,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
             }
 
             Guid g = VSConstants.GUID_VSStandardCommandSet97;
-            base.ExecCommand(item, ref g, (uint)VSConstants.VSStd97CmdID.ViewCode, 0, (IntPtr)0, (IntPtr)0);
+            base.ExecCommand(item, ref g, (uint)VSConstants.VSStd97CmdID.ViewCode, 0, IntPtr.Zero, IntPtr.Zero);
         }
 
         // this exec handler is called if the user invokes Designer from
@@ -163,7 +162,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
             }
 
             Guid g = VSConstants.GUID_VSStandardCommandSet97;
-            base.ExecCommand(item, ref g, (uint)VSConstants.VSStd97CmdID.ViewForm, 0, (IntPtr)0, (IntPtr)0);
+            base.ExecCommand(item, ref g, (uint)VSConstants.VSStd97CmdID.ViewForm, 0, IntPtr.Zero, IntPtr.Zero);
         }
 
         // this exec handler is called if the user invokes Add New Item from
@@ -180,7 +179,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
 
                 // Convert VSHierarchyItems to VSItemIDs
                 // for all those selected VSHierarchyItems.
-                uint item1 = ((VsHierarchyItem)nodeList[0]).VsItemID;
+                uint itemId = ((VsHierarchyItem)nodeList[0]).VsItemID;
                 Guid g = VSConstants.GUID_VSStandardCommandSet97;
 
                 // Batch editing wraps the dialog so that all project file changes made while
@@ -192,7 +191,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
 
                 try
                 {
-                    base.ExecCommand(item1, ref g, (uint)VSConstants.VSStd97CmdID.AddNewItem, 0, (IntPtr)0, (IntPtr)0);
+                    base.ExecCommand(itemId, ref g, (uint)VSConstants.VSStd97CmdID.AddNewItem, 0, IntPtr.Zero, IntPtr.Zero);
                 }
                 finally
                 {
@@ -215,9 +214,9 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
             {
                 // Convert VSHierarchyItems to VSItemIDs
                 // for all those selected VSHierarchyItems.
-                uint item1 = ((VsHierarchyItem)nodeList[0]).VsItemID;
+                uint itemId = ((VsHierarchyItem)nodeList[0]).VsItemID;
                 Guid g = VSConstants.GUID_VSStandardCommandSet97;
-                base.ExecCommand(item1, ref g, (uint)VSConstants.VSStd97CmdID.Open, 0, (IntPtr)0, (IntPtr)0);
+                base.ExecCommand(itemId, ref g, (uint)VSConstants.VSStd97CmdID.Open, 0, IntPtr.Zero, IntPtr.Zero);
             }
         }
 
@@ -254,8 +253,8 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
             {
                 Guid g = VSConstants.GUID_VSStandardCommandSet97;
                 // If neither the code-behind switch nor the parent-designer switch applies, the
-                // command falls back to the inner target with this raw standard-97 command id.
-                base.ExecCommand(vsItem.VsItemID, ref g, 347, 0, (IntPtr)0, (IntPtr)0);
+                // command falls back to the inner target's standard Toggle Designer command.
+                base.ExecCommand(vsItem.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.ToggleDesigner, 0, IntPtr.Zero, IntPtr.Zero);
             }
         }
 
@@ -273,7 +272,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
                     if (null != codeItem)
                     {
                         Guid g = VSConstants.GUID_VSStandardCommandSet97;
-                        base.ExecCommand(codeItem.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.Open, 0, (IntPtr)0, (IntPtr)0);
+                        base.ExecCommand(codeItem.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.Open, 0, IntPtr.Zero, IntPtr.Zero);
                         return true;
                     }
                 }
@@ -301,7 +300,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
                         else
                         {
                             Guid g = VSConstants.GUID_VSStandardCommandSet97;
-                            base.ExecCommand(parentNode.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.Open, 0, (IntPtr)0, (IntPtr)0);
+                            base.ExecCommand(parentNode.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.Open, 0, IntPtr.Zero, IntPtr.Zero);
                             return true;
                         }
                     }
@@ -325,7 +324,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
     VsHierarchyItem vsItem = ((VsHierarchyItem)nodeList[0]);
 
     Guid g = VSConstants.GUID_VSStandardCommandSet97;
-    base.ExecCommand(vsItem.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.ViewCode, 0, (IntPtr)0, (IntPtr)0);
+    base.ExecCommand(vsItem.VsItemID, ref g, (uint)VSConstants.VSStd97CmdID.ViewCode, 0, IntPtr.Zero, IntPtr.Zero);
   }
 
   // this exec handler is called if the user invokes View Component Designer from
@@ -341,7 +340,6 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
       return;
     }
     VsHierarchyItem vsItem = ((VsHierarchyItem)nodeList[0]);
-        uint item = vsItem.VsItemID;
 
     if (vsItem.IsFile)
     {
@@ -435,8 +433,8 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
                     menu.Enabled = bEnableViewCodeCommand;
 
                     // The code-behind command mirrors ViewCode's state, and the designer command
-                    // (1633) mirrors ViewForm's, so both menu pairs always agree.
-                    cmd = new CommandID(VSConstants.VSStd2K, 1634); //View in Code Behind
+                    // mirrors ViewForm's, so both menu pairs always agree.
+                    cmd = new CommandID(VSConstants.VSStd2K, (int)VSConstants.VSStd2KCmdID.VIEWCODE); //View in Code Behind
                     menu = (OleMenuCommand)serv.FindCommand(cmd);
                     menu.Visible = bShowViewCodeCommand;
                     menu.Enabled = bEnableViewCodeCommand;
@@ -447,19 +445,19 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
                     menu.Enabled = bEnableViewFormCommand;
 
 
-                    cmd = new CommandID(VSConstants.VSStd2K, 1633); //View in Designer
+                    cmd = new CommandID(VSConstants.VSStd2K, (int)VSConstants.VSStd2KCmdID.VIEWFORM); //View in Designer
                     menu = (OleMenuCommand)serv.FindCommand(cmd);
                     menu.Visible = bShowViewFormCommand;
                     menu.Enabled = bEnableViewFormCommand;
 
-                    cmd = new CommandID(VSConstants.VSStd2K, 449);
+                    cmd = new CommandID(VSConstants.VSStd2K, (int)VSConstants.VSStd2KCmdID.VIEWMARKUP);
                     menu = (OleMenuCommand)serv.FindCommand(cmd);
                     // The markup and component designer commands use the same flag for both
                     // visible and enabled.
                     menu.Visible = bShowViewMarkup;
                     menu.Enabled = bShowViewMarkup;
 
-                    cmd = new CommandID(VSConstants.VSStd2K, 457); //View in Component Designer
+                    cmd = new CommandID(VSConstants.VSStd2K, (int)VSConstants.VSStd2KCmdID.VIEWCOMPONENTDESIGNER); //View in Component Designer
                     menu = (OleMenuCommand)serv.FindCommand(cmd);
                     menu.Visible = bShowViewComponentDesigner; 
                     menu.Enabled = bShowViewComponentDesigner;
@@ -499,7 +497,7 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
       var cmds = new OLECMD[1];
       cmds[0].cmdf = 0;
       cmds[0].cmdID = cmdid;
-      int hr = _innerOleCommandTarget.QueryStatus(ref guid, 1, cmds, (IntPtr)0);
+      int hr = _innerOleCommandTarget.QueryStatus(ref guid, 1, cmds, IntPtr.Zero);
       if (ErrorHandler.Succeeded(hr) && ((cmds[0].cmdf & (uint)OLECMDF.OLECMDF_SUPPORTED) != 0))
       {
         enabled = (cmds[0].cmdf & (uint)OLECMDF.OLECMDF_ENABLED) != 0;
@@ -513,9 +511,9 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
   // returns true iff the command is from the view submenu
   internal bool IsViewFormCommand(ref Guid guid, uint cmdid)
   {
-    // Both the standard-97 ViewForm id and id 1633 in the 2K set count as a view-form request.
+    // Both the standard-97 ViewForm id and VIEWFORM in the 2K set count as a view-form request.
     return cmdid == (uint)VSConstants.VSStd97CmdID.ViewForm && guid.CompareTo(VSConstants.GUID_VSStandardCommandSet97) == 0
-        || cmdid == 1633 && guid.CompareTo(VSConstants.VSStd2K) == 0;
+        || cmdid == (uint)VSConstants.VSStd2KCmdID.VIEWFORM && guid.CompareTo(VSConstants.VSStd2K) == 0;
   }
   
   // will test the given filename to see if it ends with one of the given extensions
@@ -673,15 +671,15 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
         public int GetSelectedNodes(ref ArrayList nodeList)
         {
             ThreadHelper.ThrowIfNotOnUIThread("GetSelectedNodes");
-            int hr = (int)Microsoft.VisualStudio.VSConstants.S_OK;
+            int hr = Microsoft.VisualStudio.VSConstants.S_OK;
             // This starts as the nil item, so if the call below fails before writing it, nothing
             // is treated as selected.
-            uint nCurrentSelectionItemId = unchecked((uint)VSConstants.VSITEMID_NIL);
+            uint nCurrentSelectionItemId = VSConstants.VSITEMID_NIL;
             IVsHierarchy pIVsHierarchy = null;
             IVsMonitorSelection svcMonitorSelection = ThreadHelper.JoinableTaskFactory.Run(async () => await GetServiceAsync<IVsMonitorSelection>());
             if (null == svcMonitorSelection)
             {
-                return (int)Microsoft.VisualStudio.VSConstants.E_FAIL;
+                return Microsoft.VisualStudio.VSConstants.E_FAIL;
             }
             IntPtr pvHier = IntPtr.Zero, pvVotedForItem = IntPtr.Zero;
             IVsMultiItemSelect pIVsMultiItemSelect;
@@ -716,13 +714,13 @@ internal partial class SLProject : FlavoredProjectBase, IVsProjectFlavorCfgProvi
         private int AppendSelectedItemsToArray(ref ArrayList nodeList, IVsHierarchy pIVsHierarchy, uint itemid, IVsMultiItemSelect pIVsMultiItemSelect)
         {
             ThreadHelper.ThrowIfNotOnUIThread("AppendSelectedItemsToArray");
-            int hr = 0;
+            int hr = VSConstants.S_OK;
             if (VSConstants.VSITEMID_NIL == itemid)
             //nothing selected
             {
-                // A nil item id returns 1 (S_FALSE) and leaves the list unchanged, so callers that
+                // A nil item id returns S_FALSE and leaves the list unchanged, so callers that
                 // only check Count treat "nothing selected" the same as "not our project".
-                return 1;
+                return VSConstants.S_FALSE;
             }
 
             if (VSConstants.VSITEMID_SELECTION != itemid)

@@ -108,25 +108,25 @@ namespace Microsoft.VisualStudio.Silverlight
                 });
                 // Browsing is offered only while the debugger is in design mode, and only for the
                 // project node or a file that supports preview.
-                bool GUID_VSStandardCommandSet97_Visible = mode == DBGMODE.DBGMODE_Design && (item.IsRootNode() || SupportsPreview(name));
+                bool browseVisible = mode == DBGMODE.DBGMODE_Design && (item.IsRootNode() || SupportsPreview(name));
 
                 CommandID cmdId = new CommandID(VSConstants.GUID_VSStandardCommandSet97, ((int)VSConstants.VSStd97CmdID.ViewInBrowser));
                 MenuCommand cmdViewInBrowser = (Microsoft.VisualStudio.Shell.OleMenuCommand)mcs.FindCommand(cmdId);
-                cmdViewInBrowser.Visible = GUID_VSStandardCommandSet97_Visible;
-                cmdViewInBrowser.Enabled = GUID_VSStandardCommandSet97_Visible;
+                cmdViewInBrowser.Visible = browseVisible;
+                cmdViewInBrowser.Enabled = browseVisible;
 
                 cmdId = new CommandID(VSConstants.GUID_VSStandardCommandSet97, ((int)VSConstants.VSStd97CmdID.BrowseWith));
                 MenuCommand cmdBrowseWith = (Microsoft.VisualStudio.Shell.OleMenuCommand)mcs.FindCommand(cmdId);
-                cmdBrowseWith.Visible = GUID_VSStandardCommandSet97_Visible;
-                cmdBrowseWith.Enabled = GUID_VSStandardCommandSet97_Visible;
+                cmdBrowseWith.Visible = browseVisible;
+                cmdBrowseWith.Enabled = browseVisible;
 
                 // Set as start page needs a real file, so the project node and folders are
                 // excluded even when the name would match.
-                bool VSStd2k_Visible = !item.IsRootNode() && !item.IsFolder && SupportsStartPage(name);
+                bool startPageVisible = !item.IsRootNode() && !item.IsFolder && SupportsStartPage(name);
                 cmdId = new CommandID(VSConstants.VSStd2K, ((int)VSConstants.VSStd2KCmdID.SETASSTARTPAGE));
                 MenuCommand cmdSetAsStartPage = (Microsoft.VisualStudio.Shell.OleMenuCommand)mcs.FindCommand(cmdId);
-                cmdSetAsStartPage.Visible = VSStd2k_Visible;
-                cmdSetAsStartPage.Enabled = VSStd2k_Visible;
+                cmdSetAsStartPage.Visible = startPageVisible;
+                cmdSetAsStartPage.Enabled = startPageVisible;
 
                 cmdId = new CommandID(MenuGuids.guidSilverlightCmdId, (int)MenusIds.cmdidSLOpenInBlend);
                 MenuCommand cmdOpenInBlend = (Microsoft.VisualStudio.Shell.OleMenuCommand)mcs.FindCommand(cmdId);
@@ -533,12 +533,12 @@ namespace Microsoft.VisualStudio.Silverlight
                 IVsUpdateSolutionEvents2 siesTwo = _innerVsUpdateSolutionEvents as IVsUpdateSolutionEvents2;
                 if (siesTwo != null)
                 {
-                    int temp = siesTwo.UpdateProjectCfg_Done(pHierProj, pCfgProj, pCfgSln, dwAction, fSuccess, fCancel);
+                    int innerHr = siesTwo.UpdateProjectCfg_Done(pHierProj, pCfgProj, pCfgSln, dwAction, fSuccess, fCancel);
                     // The inner result only replaces S_OK when it is a failure, so a success code
                     // from the inner handler is not passed on.
-                    if (NativeMethods.Failed(temp))
+                    if (NativeMethods.Failed(innerHr))
                     {
-                        hr = temp;
+                        hr = innerHr;
                     }
                 }
             }

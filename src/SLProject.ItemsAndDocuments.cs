@@ -301,11 +301,11 @@ namespace Microsoft.VisualStudio.Silverlight {
                 // Only process XAML files
                 if (item.IsMemberItem && SupportsExpressionBlend(strName)) {
                     try {
-                        ProjectItem itemProject = item.ProjectItem;
-                        if (itemProject == null)
+                        ProjectItem projectItem = item.ProjectItem;
+                        if (projectItem == null)
                             return rval;
 
-                        Property prop = itemProject.Properties.Item("ItemType");
+                        Property prop = projectItem.Properties.Item("ItemType");
                         // A missing ItemType property becomes an empty string, which fails the
                         // Page or ApplicationDefinition check below.
                         string itemType = prop != null ? (string)prop.Value : "";
@@ -314,7 +314,7 @@ namespace Microsoft.VisualStudio.Silverlight {
                             return rval;
 
                         // Upgrade
-                        prop = itemProject.Properties.Item("CustomTool");
+                        prop = projectItem.Properties.Item("CustomTool");
                         if (prop == null)
                             return rval;
                         // The comparison is exact and case-sensitive. Any other custom tool value
@@ -557,7 +557,7 @@ namespace Microsoft.VisualStudio.Silverlight {
                 return VSConstants.E_ABORT;
             }
             string[] files = new string[] { filename };
-            int fileCheckedOut = VSConstants.S_OK;
+            int hr = VSConstants.S_OK;
             uint dwReqFlags = 0; // Query
             uint fixResult;
             uint status;
@@ -565,14 +565,14 @@ namespace Microsoft.VisualStudio.Silverlight {
             // fixResult and status decide the result below.
             queryEditQuerySave.QueryEditFiles(dwReqFlags, 1, files, null, null, out fixResult, out status);
             if (fixResult != 0 /* QEF_Continue */)
-                fileCheckedOut = VSConstants.E_ABORT;
+                hr = VSConstants.E_ABORT;
             // A set reload flag combined with noReload replaces any earlier E_ABORT with this
             // specific failure code, so a caller that forbids reloading can tell that case apart.
             // For example, fixResult 1 with the reload bit set and noReload true returns this
             // code, not E_ABORT.
             if ((status & 0x200u) == 0x200u /* reload needed */ && noReload)
-                fileCheckedOut = unchecked((int)0x80041009);
-            return fileCheckedOut;
+                hr = unchecked((int)0x80041009);
+            return hr;
         }
         #endregion
 
@@ -635,8 +635,6 @@ namespace Microsoft.VisualStudio.Silverlight {
             // With nothing selected, nothing is filtered, S_OK is returned, and neither the
             // package nor the inner project is asked.
             if (list.Count > 0) {
-                VsHierarchyItem child = (VsHierarchyItem)list[0];
-
                 // JoinableTaskFactory.Run blocks the calling UI thread until the package answers.
                 // It is the synchronous bridge this COM callback needs.
                 bool result = Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.Run(async () => {

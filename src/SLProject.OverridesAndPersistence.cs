@@ -298,7 +298,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     if (iconIndex != -1)
                     {
                         property = iconIndex;
-                        return (int)hresult.S_OK;
+                        return hresult.S_OK;
                     }
                     break;
 
@@ -380,7 +380,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     }
                     return hr;
                 case (int)__VSHPROPID4.VSHPROPID_TargetFrameworkMoniker:
-                    hr = (int)hresult.S_OK;
+                    hr = hresult.S_OK;
                     string currentFrameworkMoniker = TargetFrameworkMoniker;
                     string newFrameworkMoniker = (string)property;
 
@@ -416,7 +416,7 @@ namespace Microsoft.VisualStudio.Silverlight
                         UpdateSDKAssembliesAfterFrameworkVersionChange (currentFramework.Version, newFramework.Version);
 
                         // Only set the property if the previous steps succeeded.
-                        if (hr == (int)hresult.S_OK)
+                        if (hr == hresult.S_OK)
                         {
                             hr = base.SetProperty(itemId, propId, property);
                         }
@@ -439,7 +439,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 // Matching references are collected first and changed afterward, so the references
                 // collection is not modified while it is being enumerated.
                 List<Reference> referenceList = new List<Reference>();
-                VSLangProj.References references = new VsHierarchyItem((IVsHierarchy)this).References;
+                VSLangProj.References references = new VsHierarchyItem(this).References;
 
                 // Iterate through all the references, looking for those that live in the SDK folder
                 foreach (Reference reference in references)
@@ -488,7 +488,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 return false;
             }
             string SDKPath = SLPackage.GetSilverlightSDKLibraryPath(frameworkVersion.ToString());
-            // This is a plain prefix test with no case check. A sibling folder whose name starts
+            // This is a plain prefix test that ignores case. A sibling folder whose name starts
             // with the SDK path would also match.
             return reference.Path.StartsWith(SDKPath, StringComparison.OrdinalIgnoreCase);
         }
@@ -503,7 +503,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 Directory.EnumerateFiles(IntermediatePath, "*.g.i" + await CodeFileExtensionAsync());
             // Walks the whole hierarchy. Each .xaml file's intellisense file is looked up under
             // IntermediatePath with the same relative path.
-            new VsHierarchyItem((IVsHierarchy)this).WalkDepthFirst(true, DoDeleteOfIntellisenseFile, null);
+            new VsHierarchyItem(this).WalkDepthFirst(true, DoDeleteOfIntellisenseFile, null);
         }
         
         /// <summary>
@@ -513,7 +513,7 @@ namespace Microsoft.VisualStudio.Silverlight
         {
             ThreadHelper.ThrowIfNotOnUIThread("DoDeleteOfIntellisenseFile");
 
-            int result = (int)hresult.S_FALSE;
+            int result = hresult.S_FALSE;
             newCallerObject = null;
             if (item.IsFolder)
             {
@@ -521,7 +521,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 // depth-first walk appears to use to decide whether to descend.
                 if (item.IsMemberItem)
                 {
-                    result = (int)hresult.S_OK;
+                    result = hresult.S_OK;
                 }
             }
             else if (item.IsFile)

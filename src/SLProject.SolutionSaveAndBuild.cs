@@ -103,7 +103,7 @@ namespace Microsoft.VisualStudio.Silverlight
             // leaves a success code.
             if (NativeMethods.Failed(hr))
             {
-                throw new COMException(SR.GetString("Project_BrowserNotLaunched"), hr);
+                throw new COMException(SR.GetString(SR.Project_BrowserNotLaunched), hr);
             }
         }
 
@@ -227,7 +227,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 uint nFetched;
                 // Projects are fetched one at a time. The loop ends on the first non-success
                 // return or when nothing more is fetched.
-                while (ppenum.Next(1, rg, out nFetched) == 0 && nFetched > 0)
+                while (ppenum.Next(1, rg, out nFetched) == VSConstants.S_OK && nFetched > 0)
                 {
                     VsHierarchyItem item = new VsHierarchyItem((uint)VSConstants.VSITEMID.Root, rg[0]);
                     // Only the file name is compared, without regard to case, so the first loaded
@@ -598,13 +598,13 @@ namespace Microsoft.VisualStudio.Silverlight
                 // only removed from the project.
                 if (parentItem.IsLinkFile)
                 {
-                    if (parentItem.Hierarchy is IVsHierarchyDeleteHandler IDeleteHandler)
+                    if (parentItem.Hierarchy is IVsHierarchyDeleteHandler deleteHandler)
                     {
                         uint grfFlags = (uint)(!nestedItem.IsLinkFile
                             ? __VSDELETEITEMOPERATION.DELITEMOP_DeleteFromStorage
                             : __VSDELETEITEMOPERATION.DELITEMOP_RemoveFromProject);
 
-                        IDeleteHandler.DeleteItem(grfFlags, nestedItem.VsItemID);
+                        deleteHandler.DeleteItem(grfFlags, nestedItem.VsItemID);
                     }
                 }
                 // Get the parent item object
@@ -656,15 +656,15 @@ namespace Microsoft.VisualStudio.Silverlight
             // skips saving altogether, 3 selects save option 1, 4 selects 28, and any other value
             // saves with option 0.
             const int saveBeforeBuildPropertyId = -9008;
-            shellService.GetProperty(saveBeforeBuildPropertyId, out var build);
-            if ((int)build != 2)
+            shellService.GetProperty(saveBeforeBuildPropertyId, out var saveBeforeBuild);
+            if ((int)saveBeforeBuild != 2)
             {
                 uint saveOptions = 0;
-                if ((int)build == 3)
+                if ((int)saveBeforeBuild == 3)
                 {
                     saveOptions = 1;
                 }
-                else if ((int)build == 4)
+                else if ((int)saveBeforeBuild == 4)
                 {
                     saveOptions = 28;
                 }
@@ -694,17 +694,17 @@ namespace Microsoft.VisualStudio.Silverlight
                         // The build waits for completion, which is what makes LastBuildInfo
                         // meaningful on the next line.
                         sb.BuildProject(configurationName, uniqueName, true);
-                        // A nonzero LastBuildInfo, or an exception thrown by the build, gives a
-                        // result of 1 instead of an HRESULT. Callers therefore have to treat any
+                        // A nonzero LastBuildInfo, or an exception thrown by the build, gives
+                        // S_FALSE, a success code. Callers therefore have to treat any
                         // value other than S_OK as a failure.
                         if (sb.LastBuildInfo != 0)
                         {
-                            return 1;
+                            return VSConstants.S_FALSE;
                         }
                     }
                     catch
                     {
-                        return 1;
+                        return VSConstants.S_FALSE;
                     }
                 }
             }
@@ -753,15 +753,15 @@ namespace Microsoft.VisualStudio.Silverlight
             bool result = false;
 
             OpenProjectDocumentEnum docEnum = new OpenProjectDocumentEnum(this);
-            VsHierarchyItem parentItem = await docEnum.NextAsync();
-            while (parentItem != null)
+            VsHierarchyItem docItem = await docEnum.NextAsync();
+            while (docItem != null)
             {
-                if (parentItem.IsDirty())
+                if (docItem.IsDirty())
                 {
                     result = true;
                     break;
                 }
-                parentItem = await docEnum.NextAsync();
+                docItem = await docEnum.NextAsync();
             }
             return result;
         }

@@ -92,15 +92,15 @@ namespace Microsoft.VisualStudio.Silverlight
             get
             {
                 ThreadHelper.ThrowIfNotOnUIThread();
-                object o;
+                object moniker;
                 // This returns "" when the property cannot be read or is not a string.
                 // FrameworkName, used in the two properties around this one, rejects an empty
                 // name, so their getters throw in that case.
-                if (NativeMethods.Succeeded(GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID4.VSHPROPID_TargetFrameworkMoniker, out o)))
+                if (NativeMethods.Succeeded(GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID4.VSHPROPID_TargetFrameworkMoniker, out moniker)))
                 {
-                    if (o is string)
+                    if (moniker is string)
                 {
-                        return (string)o;
+                        return (string)moniker;
                     }
                 }
                 return string.Empty;
@@ -518,11 +518,11 @@ namespace Microsoft.VisualStudio.Silverlight
                 ThreadHelper.ThrowIfNotOnUIThread();
                 if (_projectBrowseCATID == null)
                 {
-                    object param;
-                    GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_BrowseObjectCATID, out param);
-                    if (param != null)
+                    object catid;
+                    GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_BrowseObjectCATID, out catid);
+                    if (catid != null)
             {
-                        _projectBrowseCATID = (string)param;
+                        _projectBrowseCATID = (string)catid;
                     }
                 }
                 return _projectBrowseCATID;
@@ -539,11 +539,11 @@ namespace Microsoft.VisualStudio.Silverlight
                 // used instead.
                 if (_projectAutomationCATID == null)
                 {
-                    object param;
-                    GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_ExtObjectCATID, out param);
-                    if (param != null)
+                    object catid;
+                    GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_ExtObjectCATID, out catid);
+                    if (catid != null)
                     {
-                        _projectAutomationCATID = (string)param;
+                        _projectAutomationCATID = (string)catid;
                     }
                     else
                     {
@@ -563,11 +563,11 @@ namespace Microsoft.VisualStudio.Silverlight
                 // A missing CATID is cached as "", so the property is not queried again.
                 if (_projectCfgBrowseObjCATID == null)
                 {
-                    object param;
-                    GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_CfgBrowseObjectCATID, out param);
-                    if (param != null)
+                    object catid;
+                    GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID2.VSHPROPID_CfgBrowseObjectCATID, out catid);
+                    if (catid != null)
                     {
-                        _projectCfgBrowseObjCATID = (string)param;
+                        _projectCfgBrowseObjCATID = (string)catid;
                     }
                     else
                     {

@@ -26,7 +26,6 @@ namespace Microsoft.VisualStudio.Silverlight {
 				await _package.GetServiceAsync<ILocalRegistryCorrected>();
 
 				var unknownPtr = IntPtr.Zero;
-				var guid = VSConstants.IID_IUnknown;
 
 				try {
 					var project = new SLProject();
@@ -314,7 +313,7 @@ namespace Microsoft.VisualStudio.Silverlight {
 			// The object overload yields 0 or 0x20; any non-zero is mapped to 1 here.
 			UpgradeProjectFlavor_CheckOnly(pszFileName, (object)pUpgradeBuildPropStg, pszProjFileXMLFragment, pszUserFileXMLFragment, pLogger, out uint upgrade, out pguidNewProjectFactory);
 			pUpgradeRequired = upgrade == 0 ? 0 : 1;
-			return 0;
+			return VSConstants.S_OK;
 		}
 
 		/// <summary>
@@ -343,7 +342,7 @@ namespace Microsoft.VisualStudio.Silverlight {
 					// Same compare as the upgrade, so both agree on which versions need it.
 					if (string.Compare(tfvString, "v3.0") <= 0 || string.Compare(tfvString, "v4.0") <= 0) {
 						// The flag is set on the version alone, before the imports are looked at.
-						pUpgradeRequired = (uint)0x20;
+						pUpgradeRequired = 0x20;
 						return;
 					}
 				}
@@ -354,7 +353,7 @@ namespace Microsoft.VisualStudio.Silverlight {
 						if (import.IndexOf(@"Silverlight\v2.0\Microsoft.Silverlight.", StringComparison.OrdinalIgnoreCase) > 0 ||
 							import.IndexOf(@"Silverlight\v3.0\Microsoft.Silverlight.", StringComparison.OrdinalIgnoreCase) > 0 ||
 							import.IndexOf(@"Silverlight\v4.0\Microsoft.Silverlight.", StringComparison.OrdinalIgnoreCase) > 0) {
-							pUpgradeRequired = (uint)0x20;
+							pUpgradeRequired = 0x20;
 							break;
 						}
 					}
