@@ -513,37 +513,37 @@ namespace Microsoft.VisualStudio.Silverlight
                     // GetXxxLaunchTgts path produces.
                     IntPtr pVsDebugTargetInfo2Array = Marshal.AllocCoTaskMem(info.Length * Marshal.SizeOf(info[0]));
 
-                    int arrayIndex = 0;
+                    int byteOffset = 0;
                     foreach (VsDebugTargetInfo2 infoRef in info)
                     {
                         // fDeleteOld is false because the block is freshly allocated and holds no
                         // earlier structures to release.
-                        Marshal.StructureToPtr(infoRef, (IntPtr)pVsDebugTargetInfo2Array + arrayIndex, false);
+                        Marshal.StructureToPtr(infoRef, pVsDebugTargetInfo2Array + byteOffset, false);
                         // The byte offset advances by one structure size per element, matching the
                         // layout LaunchDebugTargets2 reads.
-                        arrayIndex += Marshal.SizeOf(info[0]);
+                        byteOffset += Marshal.SizeOf(info[0]);
                     }
 
                     try
                     {
                         uint cInfoCount = (uint)info.GetLength(0);
-                        bool bIsJustSavvyToProcessRunning = false;
+                        bool bAllTargetsAlreadyRunning = false;
                         // The debugger launch is skipped only when running without debugging and
                         // every target is DLO_AlreadyRunning. With debugging on, or with any
                         // target that must be started, all targets are launched.
                         if (!IsDebugging(grfLaunch))
                         {
-                            bIsJustSavvyToProcessRunning = true;
+                            bAllTargetsAlreadyRunning = true;
                             foreach (VsDebugTargetInfo2 target in info)
                             {
                                 if (target.dlo != (uint)DEBUG_LAUNCH_OPERATION.DLO_AlreadyRunning)
                                 {
-                                    bIsJustSavvyToProcessRunning = false;
+                                    bAllTargetsAlreadyRunning = false;
                                     break;
                                 }
                             }
                         }
-                        if (bIsJustSavvyToProcessRunning)
+                        if (bAllTargetsAlreadyRunning)
                         {
                             // We want to "refresh" to a running application. Don't launch a process, just let Silverlight know that it should have a process.
                         }
@@ -707,8 +707,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     // Throw exception here
                     string szMessage = SR.GetString(SR.Project_CannotGetUrlForXap, this._project.OutOfBrowserProjectToDebug);
 
-                    Exception exc = new Exception(szMessage);
-                    throw exc;
+                    throw new Exception(szMessage);
                 }
             }
             else
@@ -765,7 +764,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 // If the project is marked to start from a specific page, and we couldn't figure out what that page might be, throw.
                 if (_project.DebugStartAction == StartAction.SpecificPage)
                 {
-                    throw new COMException(SR.GetString(SR.Project_MissingStartPage), unchecked((int)0x80004005));
+                    throw new COMException(SR.GetString(SR.Project_MissingStartPage), VSConstants.E_FAIL);
                 }
             }
 
@@ -790,7 +789,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 if ((bstrWebBrowserExe == null) || (bstrWebBrowserExe.Length == 0))
                 {
                     string strProductName = await SLPackage.Package.GetProductNameAsync();
-                    throw new COMException(SR.GetString(SR.Project_CantFindIexplore, _project.ProjectName, strProductName), unchecked((int)0x80004005));
+                    throw new COMException(SR.GetString(SR.Project_CantFindIexplore, _project.ProjectName, strProductName), VSConstants.E_FAIL);
                 }
                 svcWeb = await _project.GetServiceAsync<IWebBrowserService>();
             });
@@ -827,14 +826,14 @@ namespace Microsoft.VisualStudio.Silverlight
                 info.bstrExe = bstrWebBrowserExe;
                 info.dlo = (uint)DEBUG_LAUNCH_OPERATION.DLO_AlreadyRunning;
                 svcWeb.GetProcessID(out info.dwProcessId);
-                info.LaunchFlags = (uint)grfLaunch | (uint)__VSDBGLAUNCHFLAGS.DBGLAUNCH_AttachToRunningProc | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger;
+                info.LaunchFlags = grfLaunch | (uint)__VSDBGLAUNCHFLAGS.DBGLAUNCH_AttachToRunningProc | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger;
             }
             else if (browserIsIE)
             {
                 info.dlo = (uint)DEBUG_LAUNCH_OPERATION.DLO_UrlOnWeb;
                 info.bstrExe = strUrl;
                 info.guidLaunchDebugEngine = guidSilverlightEng;
-                info.LaunchFlags = (uint)grfLaunch | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger;
+                info.LaunchFlags = grfLaunch | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger;
             }
             else
             {
@@ -856,7 +855,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 info.dlo = (uint)DEBUG_LAUNCH_OPERATION.DLO_UrlOnWeb;
                 info.bstrExe = strAbsoluteUri;
                 info.guidLaunchDebugEngine = guidSilverlightEng;
-                info.LaunchFlags = (uint)grfLaunch | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger | (uint)__VSDBGLAUNCHFLAGS2.DBGLAUNCH_DebugUWP;
+                info.LaunchFlags = grfLaunch | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger | (uint)__VSDBGLAUNCHFLAGS2.DBGLAUNCH_DebugUWP;
             }
 
             // The count must match the single GUID placed in pDebugEngines.
@@ -916,7 +915,7 @@ namespace Microsoft.VisualStudio.Silverlight
             info[0].bstrArg = cmdLine;
             info[0].bstrCurDir = workingDir;
 
-            info[0].LaunchFlags = (uint)grfLaunch | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger;
+            info[0].LaunchFlags = grfLaunch | (uint)__VSDBGLAUNCHFLAGS3.DBGLAUNCH_InProcDebugger;
 
             info[0].dwDebugEngineCount = 1;
             Guid[] eng = { guidSilverlightEng };
@@ -942,12 +941,12 @@ namespace Microsoft.VisualStudio.Silverlight
             bool fReplaceWithIE = false;
             try
             {
-                IVsUIShellOpenDocument p = (IVsUIShellOpenDocument)((IServiceProvider)_project).GetService(typeof(IVsUIShellOpenDocument));
+                IVsUIShellOpenDocument openDocument = (IVsUIShellOpenDocument)((IServiceProvider)_project).GetService(typeof(IVsUIShellOpenDocument));
                 int pfDefaultExternalBrowser;
                 int pfDefaultWebBrowserComponent;
                 // A failure inside this try, including a missing service, falls through to the
                 // catch and forces the IE path.
-                p.GetFirstDefaultPreviewer(out szDefBrowser, out pfDefaultWebBrowserComponent, out pfDefaultExternalBrowser);
+                openDocument.GetFirstDefaultPreviewer(out szDefBrowser, out pfDefaultWebBrowserComponent, out pfDefaultExternalBrowser);
                 if (!string.IsNullOrEmpty(szDefBrowser))
                 {
                     // A previewer ending in VSLaunchBrowser.exe is replaced with the IE path,

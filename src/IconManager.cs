@@ -96,9 +96,9 @@ namespace Microsoft.VisualStudio.Silverlight {
             ImageList il = null;
             // The handle must arrive boxed as a long. Any other boxed type throws on this unboxing
             // cast.
-            IntPtr pil = new IntPtr((long)imageListAsPointer);
-            System.Runtime.InteropServices.HandleRef phil = new System.Runtime.InteropServices.HandleRef(null, pil);
-            int iconCount = NativeMethods.ImageList_GetImageCount(phil);
+            IntPtr imageListHandle = new IntPtr((long)imageListAsPointer);
+            System.Runtime.InteropServices.HandleRef imageListRef = new System.Runtime.InteropServices.HandleRef(null, imageListHandle);
+            int iconCount = NativeMethods.ImageList_GetImageCount(imageListRef);
             if (iconCount > 0) {
                 // 16 pixels per image: 5 images give an 80x16 bitmap. This assumes 16x16 source
                 // images.
@@ -111,7 +111,7 @@ namespace Microsoft.VisualStudio.Silverlight {
                         for (int i = 0; i < iconCount; ++i) {
                             // Image i is drawn at x = 16*i, so AddStrip splits it back at the same
                             // boundaries.
-                            NativeMethods.ImageList_Draw(phil, i, hdcRef, (16 * i), 0, 0);
+                            NativeMethods.ImageList_Draw(imageListRef, i, hdcRef, (16 * i), 0, 0);
                         }
                     } finally {
                         // The HDC must be released before the Graphics is disposed or the bitmap
@@ -148,7 +148,7 @@ namespace Microsoft.VisualStudio.Silverlight {
           ImageListIndex myIndex = ImageListIndex.NotFound;
 
           // Return our image if this is the root node
-          if (itemid == unchecked((uint)(int)VSConstants.VSITEMID.Root)) {
+          if (itemid == VSConstants.VSITEMID_ROOT) {
             return _rootIconIndex;
           }
 

@@ -57,11 +57,11 @@ namespace Microsoft.VisualStudio.Silverlight
 			// return false.
 			if (consumerList.Count == 1)
 			{
-				uint cb;
-				consumerList[0].CountOfSilverlightOutputs(out cb);
+				uint outputCount;
+				consumerList[0].CountOfSilverlightOutputs(out outputCount);
 				// The first output whose info can be read wins, even if it references a different
 				// project.
-				for (uint idx = 0; idx < cb; idx++)
+				for (uint idx = 0; idx < outputCount; idx++)
 				{
 					string xapUrl;
 					bool noLaunch;
@@ -114,9 +114,9 @@ namespace Microsoft.VisualStudio.Silverlight
 				// an entry in the offline cache.
 				if (consumerList.Count == 1)
 				{
-					uint cb;
-					consumerList[0].CountOfSilverlightOutputs(out cb);
-					for (uint idx = 0; idx < cb; idx++)
+					uint outputCount;
+					consumerList[0].CountOfSilverlightOutputs(out outputCount);
+					for (uint idx = 0; idx < outputCount; idx++)
 					{
 						string xapUrl;
 						bool noLaunch;
@@ -282,7 +282,6 @@ namespace Microsoft.VisualStudio.Silverlight
 				_slLauncherExe = Path.Combine(progFilesX86Folder, @"Microsoft Silverlight\SLLauncher.exe");
 				if (!File.Exists(_slLauncherExe))
 				{
-					string progFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 					// Silverlight 5 RC path
 					_slLauncherExe = Path.Combine(SLPackage.GetSilverlightRuntimeInstallLocation(out bool bIs64BitOSOut), @"sllauncher.exe");
 				}

@@ -57,7 +57,7 @@ namespace Microsoft.VisualStudio.Silverlight
             // is disposed once the box closes.
             using (DialogParentWindow parent = new DialogParentWindow(IntPtr.Zero, true))
             {
-                return MessageBox.Show((IWin32Window)parent, messageText, strCaption, msgButtons, msgIcon, defButton, options);
+                return MessageBox.Show(parent, messageText, strCaption, msgButtons, msgIcon, defButton, options);
             }
         }
         #endregion // MessageBox methods
@@ -150,7 +150,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     }
                 }
             }
-            return instance as InterfaceType;
+            return instance;
         }
         /// <summary>
         /// Returns the object only if it could also be sited. If it lacks IObjectWithSite, or no
@@ -323,7 +323,7 @@ namespace Microsoft.VisualStudio.Silverlight
         /// returns the root of the original path. A trailing backslash is stripped first so that
         /// GetDirectoryName moves to the parent, not the same folder.
         /// </summary>
-        public static string GetPartofPathThatExists(string folderPath)
+        public static string GetPartOfPathThatExists(string folderPath)
         {
             folderPath = StripTrailingBackSlash(folderPath);
             string originalPath = folderPath;
@@ -789,7 +789,7 @@ namespace Microsoft.VisualStudio.Silverlight
             // DTE collections are COM objects tied to the UI thread, so the walk throws if called
             // from any other thread.
             ThreadHelper.ThrowIfNotOnUIThread(nameof(WalkProjectItems));
-            int ret = (int)VSConstants.S_OK;
+            int ret = VSConstants.S_OK;
 
             int itemCount = projectItems.Count;
             // For collections returned from DTE get/item and count is base-1 indexed.
@@ -801,7 +801,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 {
                     break;
                 }
-                else if (ret == (int)VSConstants.S_OK)
+                else if (ret == VSConstants.S_OK)
                 {
                     // Recurse
                     ProjectItems items = item.ProjectItems;
@@ -835,7 +835,7 @@ namespace Microsoft.VisualStudio.Silverlight
         /// </summary>
         public static string ByteArrayToHexString(byte[] key)
         {
-            string prv = null;
+            string hexString = null;
             if (key != null && key.Length > 0)
             {
                 StringBuilder sb = new StringBuilder(key.Length);
@@ -844,10 +844,10 @@ namespace Microsoft.VisualStudio.Silverlight
                     byte b = key[i];
                     sb.Append(b.ToString("x2", System.Globalization.CultureInfo.InvariantCulture));
                 }
-                prv = sb.ToString();
+                hexString = sb.ToString();
             }
 
-            return prv;
+            return hexString;
         }
 
         #region TargetFrameworkVersion helper functions
@@ -964,7 +964,7 @@ namespace Microsoft.VisualStudio.Silverlight
         {
             if (Environment.OSVersion.Version.Major >= 6)
             {
-                Guid somewhere1 = new Guid(new byte[]
+                Guid knownFolderId = new Guid(new byte[]
                 {
                 164,
                 161,
@@ -983,14 +983,14 @@ namespace Microsoft.VisualStudio.Silverlight
                 175,
                 22
                 });
-                IntPtr intPtr;
-                NativeMethods.SHGetKnownFolderPath(ref somewhere1, 0, IntPtr.Zero, out intPtr);
-                if (intPtr != IntPtr.Zero)
+                IntPtr pathPtr;
+                NativeMethods.SHGetKnownFolderPath(ref knownFolderId, 0, IntPtr.Zero, out pathPtr);
+                if (pathPtr != IntPtr.Zero)
                 {
-                    string result = Marshal.PtrToStringUni(intPtr);
+                    string result = Marshal.PtrToStringUni(pathPtr);
                     // The shell allocates the path string with the COM task allocator, so it must
                     // be freed here after the string has been copied into managed memory.
-                    NativeMethods.CoTaskMemFree(intPtr);
+                    NativeMethods.CoTaskMemFree(pathPtr);
                     return result;
                 }
             }
@@ -1068,8 +1068,7 @@ namespace Microsoft.VisualStudio.Silverlight
 
                 foreach (object o in items)
                 {
-                    string s = "";
-                    s = o != null
+                    string s = o != null
                         ? (o is string s1 ? s1 : o.ToString())
                         : "";
 

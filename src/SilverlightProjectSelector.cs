@@ -118,11 +118,11 @@ namespace Microsoft.VisualStudio.Silverlight
 
             InitializeComponent();
 
-            var tmp = ThreadHelper.JoinableTaskFactory.Run(async () => await SLPackage.Package.GetServiceAsync<IUIHostLocale2, IUIHostLocale>());
-            if (tmp != null)
+            var uiHostLocale = ThreadHelper.JoinableTaskFactory.Run(async () => await SLPackage.Package.GetServiceAsync<IUIHostLocale2, IUIHostLocale>());
+            if (uiHostLocale != null)
             {
                 UIDLGLOGFONT[] logFont = new UIDLGLOGFONT[1];
-                if (NativeMethods.Succeeded(tmp.GetDialogFont(logFont)))
+                if (NativeMethods.Succeeded(uiHostLocale.GetDialogFont(logFont)))
                 {
                     this.Font = SLUtil.FontFromUIDLGLOGFONT(logFont[0]);
                 }
@@ -185,9 +185,9 @@ namespace Microsoft.VisualStudio.Silverlight
                         tmpGoLiveProjectLocation.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ||
                         tmpGoLiveProjectLocation.StartsWith("ftps:", StringComparison.OrdinalIgnoreCase))
                     {
-                        string tmp1;
-                        string tmp2;
-                        vsSolution2.GetSolutionInfo(out solutionPath, out tmp1, out tmp2);
+                        string solutionFile;
+                        string userOptsFile;
+                        vsSolution2.GetSolutionInfo(out solutionPath, out solutionFile, out userOptsFile);
                     }
                     else
                     {
@@ -256,10 +256,10 @@ namespace Microsoft.VisualStudio.Silverlight
 
             ThreadHelper.JoinableTaskFactory.Run(async () => await PopulateSlVersionsAsync());
 
-            bool isTestable;
+            bool aspNetEnabled;
             // we should allow integrating, unless GetProjectAspNetIntegrationSupport says that target project does not support it. In this case
             // we should set EnableServerProjectLink to false, and disable the checkbox
-            SLPackage.GetProjectAspNetIntegrationSupport(_consumingProjectItem.Hierarchy, false/*not deployable*/, true/*new web*/, out isTestable, out _supportsLinkToServer);
+            SLPackage.GetProjectAspNetIntegrationSupport(_consumingProjectItem.Hierarchy, false/*not deployable*/, true/*new web*/, out aspNetEnabled, out _supportsLinkToServer);
             if (!SLPackage.RiaServicesIsInstalled)
             {
                 _AspNetIntegrationCheckBox.Visible = false;
@@ -476,7 +476,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 using (FolderBrowserDialog dlg = new FolderBrowserDialog())
                 {
                     dlg.RootFolder = Environment.SpecialFolder.MyComputer;
-                    dlg.SelectedPath = SLUtil.GetPartofPathThatExists(_createNewLocationTextbox.Text.Trim());
+                    dlg.SelectedPath = SLUtil.GetPartOfPathThatExists(_createNewLocationTextbox.Text.Trim());
 
                     dlg.ShowNewFolderButton = true;
 
