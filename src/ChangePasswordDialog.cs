@@ -50,8 +50,7 @@ namespace Microsoft.VisualStudio.Silverlight
 			// can be shown and OK clicked.
 			ThreadHelper.JoinableTaskFactory.Run(async () =>
 			{
-				IVsStrongNameKeys keyService = (await SLUtil.GetServiceAsync<IVsStrongNameKeys, SVsStrongNameKeys>(sp));
-				m_keyService = keyService;
+				m_keyService = await SLUtil.GetServiceAsync<IVsStrongNameKeys, SVsStrongNameKeys>(sp);
 			});
 			InitializeComponent();
 		}

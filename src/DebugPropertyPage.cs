@@ -300,16 +300,16 @@ namespace Microsoft.VisualStudio.Silverlight
                 string selected = _oobProjectsCombobox.SelectedItem as string;
                 if (selected != null)
                 {
-                    string xapFilename;
-                    string htmlTestPageFilename;
+                    string xapUrl;
+                    string applicationId;
                     string folder;
                     // A null consumer name stands for this project itself, so choosing the
                     // project's own name asks for its own offline package.
-                    string thisProjectConsumerName =
+                    string consumerName =
                         (selected != project.ProjectName) ? selected : null;
                     // The warning shows only when the offline package info cannot be found for the
                     // selected host.
-                    if (!project.OutOfBrowserLaunchMgr.GetOfflineXapInfo(thisProjectConsumerName, out xapFilename, out htmlTestPageFilename, out folder))
+                    if (!project.OutOfBrowserLaunchMgr.GetOfflineXapInfo(consumerName, out xapUrl, out applicationId, out folder))
                         _warningLabel.Visible = true;
                     else
                         _warningLabel.Visible = false;

@@ -122,7 +122,7 @@ namespace Microsoft.VisualStudio.Silverlight
 
                 int val = _settingsFile.Height;
                 // A height or width of zero or less means unset and leaves the box empty.
-                // IDIOK_Click stores an empty box as 0.
+                // IDOK_Click stores an empty box as 0.
                 if (val > 0)
                     _heightTextbox.Text = val.ToString();
 
@@ -386,12 +386,12 @@ namespace Microsoft.VisualStudio.Silverlight
                 // The settings file must be checked out before writing. The write runs only when
                 // the checkout returns S_OK and something changed. The dialog still closes with OK
                 // either way.
-                int tmp = ThreadHelper.JoinableTaskFactory.Run(async () => 
+                int checkoutResult = ThreadHelper.JoinableTaskFactory.Run(async () => 
                 {
                     return await _project.CheckoutFileAsync(_project.OutofBrowserSettingsFilepath, false);
                 });
 
-                if (_settingsFile.Dirty && tmp == VSConstants.S_OK)
+                if (_settingsFile.Dirty && checkoutResult == VSConstants.S_OK)
                     _settingsFile.Write(_project.OutofBrowserSettingsFilepath);
 
                 this.DialogResult = DialogResult.OK;

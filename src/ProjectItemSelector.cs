@@ -31,14 +31,14 @@ namespace Microsoft.VisualStudio.Silverlight
                 {
                     // Blocks the UI thread until the sited selector is created, since this method
                     // is synchronous.
-                    var VCItemSelector = ThreadHelper.JoinableTaskFactory.Run(async () => {
+                    var itemSelector = ThreadHelper.JoinableTaskFactory.Run(async () => {
                         return await SLUtil.CreateSitedInstanceAsync<IProjectItemSelector>(site, typeof(ProjectItemSelector_Class).GUID);
                     });
-                    if (VCItemSelector != null)
+                    if (itemSelector != null)
                     {
                         // VSITEMID_NIL with PISF_ReturnAppRelativeUrls makes the result an
                         // application-relative URL rather than a file path.
-                        hr = VCItemSelector.SelectItem(hierarchy, NativeMethods.VSITEMID_NIL, filter, title, (uint)ProjectItemSelectorFlags.PISF_ReturnAppRelativeUrls, null, strRelUrlToSelect, null, out appRelUrlOfSelectedItem, out canceled);
+                        hr = itemSelector.SelectItem(hierarchy, NativeMethods.VSITEMID_NIL, filter, title, (uint)ProjectItemSelectorFlags.PISF_ReturnAppRelativeUrls, null, strRelUrlToSelect, null, out appRelUrlOfSelectedItem, out canceled);
                     }
                 }
             }

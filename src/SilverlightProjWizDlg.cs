@@ -327,7 +327,7 @@ namespace Microsoft.VisualStudio.Silverlight
                 // Throw exception, because we never successfully created the project
                 throw new System.Runtime.InteropServices.COMException(
                     SR.GetString("Project_UserCancel"),
-                    unchecked((int)0x80004004));
+                    VSConstants.E_ABORT);
             }
         }
 
@@ -518,16 +518,16 @@ namespace Microsoft.VisualStudio.Silverlight
                 if (selectedItem != null)
                 {
                     bool aspNetEnabled;
-                    bool aspNetRianEnabled;
-                    // Only the aspNetRianEnabled output decides whether the checkbox is enabled.
+                    bool aspNetRiaEnabled;
+                    // Only the aspNetRiaEnabled output decides whether the checkbox is enabled.
                     // The other output is ignored.
                     SLPackage.GetProjectAspNetIntegrationSupport(
                         selectedItem._hierarchy,
                         false,
                         true,
                         out aspNetEnabled,
-                        out aspNetRianEnabled);
-                    aspNetIntegrationCheckboxEnabled = aspNetRianEnabled;
+                        out aspNetRiaEnabled);
+                    aspNetIntegrationCheckboxEnabled = aspNetRiaEnabled;
                 }
             }
             else

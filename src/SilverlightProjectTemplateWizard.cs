@@ -183,13 +183,13 @@ namespace Microsoft.VisualStudio.Silverlight
                         string exclusiveProject;
                         replacementsDictionary.TryGetValue("$exclusiveproject$", out exclusiveProject);
 
-                        // The name reads inverted. This is true when the token is missing or is
-                        // anything other than "True" (case-insensitive), and that value goes
-                        // straight to the dialog.
-                        bool exclusiveProjectNeeded = (exclusiveProject == null || string.Compare(exclusiveProject, "True", true) != 0);
+                        // True when the token is missing or is anything other than "True"
+                        // (case-insensitive), that is, when the project is not created in a
+                        // solution of its own; the dialog then lists the solution's web projects.
+                        bool addingToSolution = (exclusiveProject == null || string.Compare(exclusiveProject, "True", true) != 0);
 
-                        string tempSmalverVer;
-                        replacementsDictionary.TryGetValue("$silverlightversion$", out tempSmalverVer);
+                        string slVersion;
+                        replacementsDictionary.TryGetValue("$silverlightversion$", out slVersion);
 
                         string createInWebsite;
                         replacementsDictionary.TryGetValue("$hostinwebsite$", out createInWebsite);
@@ -201,20 +201,20 @@ namespace Microsoft.VisualStudio.Silverlight
                             _testPageOption = SilverlightProjWizDlg.TestPageOption.DynamicTestPage;
                             // For example, a moniker with Version 5.0 yields the version string
                             // for 5.0. The false argument is passed through as it stands.
-                            tempSmalverVer = SLUtil.TargetFrameworkVersionToString(new System.Runtime.Versioning.FrameworkName(_targetFrameworkMoniker).Version, false);
+                            slVersion = SLUtil.TargetFrameworkVersionToString(new System.Runtime.Versioning.FrameworkName(_targetFrameworkMoniker).Version, false);
 
-                            if (string.IsNullOrEmpty(tempSmalverVer))
+                            if (string.IsNullOrEmpty(slVersion))
                             {
                                 // The fallback here is "3.0", while the dialog path falls back to
                                 // "5.0". The checks below then test whatever version results.
-                                tempSmalverVer = "3.0";
+                                slVersion = "3.0";
                             }
                         }
                         else
                         {
                             // For compatibility, if the version is defined and hostinwebsite is false,
                             // just build the test page without showing the dialog.
-                            if (string.Equals(createInWebsite, "false", StringComparison.OrdinalIgnoreCase) && tempSmalverVer != null)
+                            if (string.Equals(createInWebsite, "false", StringComparison.OrdinalIgnoreCase) && slVersion != null)
                             {
                                 _testPageOption = SilverlightProjWizDlg.TestPageOption.DynamicTestPage;
                             }
@@ -223,7 +223,7 @@ namespace Microsoft.VisualStudio.Silverlight
                                 // show wizard and then continue to generate the projects
                                 using (DialogParentWindow slParentWin = new DialogParentWindow(IntPtr.Zero, true, _serviceProvider))
                                 {
-                                    using (SilverlightProjWizDlg slDialog = new SilverlightProjWizDlg(projectName, exclusiveProjectNeeded, _serviceProvider, _minSLVersion))
+                                    using (SilverlightProjWizDlg slDialog = new SilverlightProjWizDlg(projectName, addingToSolution, _serviceProvider, _minSLVersion))
                                     {
                                         if (slDialog.ShowDialog(slParentWin) != DialogResult.OK)
                                         {
@@ -256,10 +256,10 @@ namespace Microsoft.VisualStudio.Silverlight
                                         }
 
                                         // Now make some decisions about which version of Silverlight to use for the template
-                                        tempSmalverVer = SLUtil.TargetFrameworkVersionToString(new System.Runtime.Versioning.FrameworkName(_targetFrameworkMoniker).Version, false);
-                                        if (string.IsNullOrEmpty(tempSmalverVer))
+                                        slVersion = SLUtil.TargetFrameworkVersionToString(new System.Runtime.Versioning.FrameworkName(_targetFrameworkMoniker).Version, false);
+                                        if (string.IsNullOrEmpty(slVersion))
                                         {
-                                            tempSmalverVer = "5.0";
+                                            slVersion = "5.0";
                                         }
                                     }
                                 }
@@ -267,27 +267,27 @@ namespace Microsoft.VisualStudio.Silverlight
                         }
 
                         // check if Silverlight is installed with selected version
-                        await ValidateSilverlightAndSDKInstalledAsync(tempSmalverVer, false);
+                        await ValidateSilverlightAndSDKInstalledAsync(slVersion, false);
 
                         // Check if the client libraries for the selected target framework are available
-                        await ValidateClientLibsInstalledAsync(tempSmalverVer);
+                        await ValidateClientLibsInstalledAsync(slVersion);
 
                         // Check if VisualStudio supports (or has patches installed) for the target version
-                        await ValidateVSSupportsVersionAsync(tempSmalverVer);
+                        await ValidateVSSupportsVersionAsync(slVersion);
 
                         // Fix up the value of TargetFrameworkVersion, based on version
-                        string tempStr;
+                        string templateFrameworkVersion;
                         // The template's original value is kept in _dotNetFrameworkVersion and
                         // later passed to the new web project template. The token itself is
                         // replaced with the Silverlight version.
-                        if (replacementsDictionary.TryGetValue("$targetframeworkversion$", out tempStr))
+                        if (replacementsDictionary.TryGetValue("$targetframeworkversion$", out templateFrameworkVersion))
                         {
-                            _dotNetFrameworkVersion = tempStr;
+                            _dotNetFrameworkVersion = templateFrameworkVersion;
                             replacementsDictionary.Remove("$targetframeworkversion$");
                         }
                         // Removing first means Add cannot throw on a duplicate key, whether or not
                         // the template defined this token.
-                        replacementsDictionary.Add("$targetframeworkversion$", tempSmalverVer);
+                        replacementsDictionary.Add("$targetframeworkversion$", slVersion);
                     });
         }
 
@@ -584,7 +584,7 @@ namespace Microsoft.VisualStudio.Silverlight
                                        {
                                            // revert to original behavior when Web App is already installed.
                                            if (comExcep.ErrorCode != E_ABORT &&
-                                               unchecked((int)0x8004000C) != comExcep.ErrorCode &&
+                                               VSConstants.OLE_E_PROMPTSAVECANCELLED != comExcep.ErrorCode &&
                                                unchecked((int)0x80041FFF) != comExcep.ErrorCode)
                                            {
                                                throw;
@@ -672,12 +672,12 @@ namespace Microsoft.VisualStudio.Silverlight
                                // Guid.Empty specifies the standard text editor.
                                Guid editorId = Guid.Empty;
                                IOleServiceProvider sp;
-                               IVsUIHierarchy @out;
+                               IVsUIHierarchy uiHierarchy;
                                uint docItemId;
                                IVsWindowFrame frame;
                                // Index 1 is the first file name of the item, because EnvDTE file
                                // name indexes start at 1.
-                               if (NativeMethods.Succeeded(uiShellOpenDocument.OpenDocumentViaProject(projItem.get_FileNames((short)1), ref editorId, out sp, out @out, out docItemId, out frame)) &&
+                               if (NativeMethods.Succeeded(uiShellOpenDocument.OpenDocumentViaProject(projItem.get_FileNames((short)1), ref editorId, out sp, out uiHierarchy, out docItemId, out frame)) &&
                                    frame != null)
                                {
                                    frame.Show();
