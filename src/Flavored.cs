@@ -338,7 +338,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     string oldValue = _project.LinkedServerProject;
                     // The comparison ignores case, so changing only the letter case of the linked
                     // project is a no-op. No references are removed or re-added in that case. Two
-                    // nulls, or null and null, also compare equal and skip everything.
+                    // nulls also compare equal and skip everything.
                     if (string.Compare(oldValue, value, StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         // The new value is stored before the awaited removal and addition, so code

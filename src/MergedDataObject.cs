@@ -50,11 +50,11 @@ namespace Microsoft.VisualStudio.Silverlight {
         protected int AddFilteredFormat(string format) {
             // The same name always maps to the same id, and the id is what arrives as cfFormat in
             // requests. Adding a name twice stores the id twice, which the lookups tolerate.
-            int formatEtc = DataFormats.GetFormat(format).Id;
+            int formatId = DataFormats.GetFormat(format).Id;
             if (_filteredFormatIds == null) {
                 _filteredFormatIds = new List<int>();
             }
-            _filteredFormatIds.Add(formatEtc);
+            _filteredFormatIds.Add(formatId);
             // Kept sorted because IsFilteredFormat looks ids up with BinarySearch, which needs an
             // ordered list.
             _filteredFormatIds.Sort();
@@ -62,7 +62,7 @@ namespace Microsoft.VisualStudio.Silverlight {
             // applies; formats added after an enumerator was handed out still show up in that
             // enumerator.
             _formats = null;
-            return formatEtc;
+            return formatId;
         }
 
         /// <summary>
@@ -74,16 +74,16 @@ namespace Microsoft.VisualStudio.Silverlight {
         /// Local format are obtained from <see cref="GetLocalData"/>
         /// </remarks>
         protected int AddLocalFormat(string format) {
-            int formatEtc = DataFormats.GetFormat(format).Id;
+            int formatId = DataFormats.GetFormat(format).Id;
             if (_localFormatIds == null) {
                 _localFormatIds = new List<int>();
             }
-            _localFormatIds.Add(formatEtc);
+            _localFormatIds.Add(formatId);
             // Kept sorted for the BinarySearch in IsLocalFormat; the list is also walked in this
             // order when local formats are appended to the enumeration.
             _localFormatIds.Sort();
             _formats = null;
-            return formatEtc;
+            return formatId;
         }
 
         /// <summary>

@@ -543,7 +543,7 @@ namespace Microsoft.VisualStudio.Silverlight
                     {
                         var webType = new SupportedWebData(
                             webTypeKey.GetValue(null) as string ?? webTypeName,
-                            unchecked((uint)Convert.ToInt32(webTypeKey.GetValue("SortIndex", 0), CultureInfo.InvariantCulture)),
+                            (uint)Convert.ToInt32(webTypeKey.GetValue("SortIndex", 0), CultureInfo.InvariantCulture),
                             Convert.ToInt32(webTypeKey.GetValue("SupportsAspNetIntegration", 0), CultureInfo.InvariantCulture) != 0);
                         foreach (string entryName in webTypeKey.GetSubKeyNames())
                         {

@@ -555,7 +555,7 @@ namespace Microsoft.VisualStudio.Silverlight
         {
             if (value is int i)
             {
-                return unchecked((uint)i);
+                return (uint)i;
             }
             if (value is uint u)
             {

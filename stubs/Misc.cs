@@ -1,15 +1,11 @@
 // Stand-in for the IDE's SDK: the types of its smaller namespaces that src/ uses
-// (Microsoft.VisualStudio.Designer.Interfaces, .Shell.Design, .Shell.Interop.Internal, .VWDCommon, VBPackage, ServicesProxy).
+// (Microsoft.VisualStudio.Designer.Interfaces, ServicesProxy).
 namespace Microsoft.VisualStudio.Designer.Interfaces
 {
     public enum PersistStorageType
     {
     }
 }
-
-
-
-
 
 namespace ServicesProxy
 {
